@@ -1,0 +1,8 @@
+using UnityEngine;
+
+/// <summary>
+/// This component has no members and does nothing on its own.
+/// </summary>
+public class DebugListener : MonoBehaviour {
+
+}

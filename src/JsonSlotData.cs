@@ -1,0 +1,9 @@
+[System.Serializable]
+public class JsonSlotData
+{
+    public string slotid;
+    public long updatetime;
+    public bool active;
+    public string adurl;
+    public string imgurl;
+}
