@@ -964,6 +964,10 @@ public class CameraManager : MonoBehaviour {
 			WantedDistance = Mathf.Lerp(LastFPDistance, WantedDistance, currentDeltaTime);
 		LastFPDistance = WantedDistance;
 
+		//Manual angle changes turn the camera around the target
+		cameraRotation = rb_cam.rotation = Quaternion.Euler(0f, ManualAngleChange, 0f) * cameraRotation;
+		ManualAngleChange = 0f;
+
 		//Setting the position based on camera angle
 		switch(CameraAngle) {
 

@@ -227,8 +227,8 @@ public class FireMissionManager : MonoBehaviour {
 
 
         // A pass or a fail waits in state 22 until the player is in vehicle mode. Only then does
-        // the tutorial count as done and JobState return to -1, which lets the prompt timer run
-        // again.
+        // the tutorial count as done (unless two jobs failed in a row) and JobState return to -1,
+        // which lets the prompt timer run again.
         if (JobState == STATE_PASSED_20) {
             HideTutorials();
             JobState = STATE_FAILED_22;
@@ -237,7 +237,7 @@ public class FireMissionManager : MonoBehaviour {
         }
         if (JobState == STATE_FAILED_22 && GameManager.Instance.IsInVehicleMode) {
             HideTutorials();
-            HasCompletedTutorial = true;
+            HasCompletedTutorial = MissionFailsInRow < 2;
             JobState = -1;
         }
 
@@ -481,7 +481,7 @@ public class FireMissionManager : MonoBehaviour {
 
 	private void TargetCalculations(out float TargetDistance, out float TargetDirection, out float TargetSpeed)
 	{
-		VehicleAttributes Vehicle = VehicleManager.Instance.GetActiveVehicle();
+		VehicleData Vehicle = VehicleManager.Instance.GetActiveVehicle();
 
 		Vector3 VehiclePosition = Vehicle.Container.transform.position;
 		Vector3 TargetPosition = ActiveFireGroup.MedianPosition;
@@ -664,13 +664,12 @@ public class FireMissionManager : MonoBehaviour {
 
         MissionPromptContainer.SetActive(false);
     	IsMissionPrompted = false;
+    	WasLastMissionDenied = false;
     	IsInMission = true;
     	TimeSinceLastMissionPrompt = 0.0f;
     	TimeInMission = 0.0f;
 
         HideTutorials();
-
-        MissionFailsInRow = 0;
 
         ActiveFireGroup = FireGroups[LastPromptedMissionId];
         ActiveDropGroup = FireGroups[LastPromptedDropId];
@@ -733,6 +732,7 @@ public class FireMissionManager : MonoBehaviour {
         }
 
         IsMissionPrompted = false;
+        WasLastMissionDenied = true;
 
         HideTutorials();
 
@@ -764,7 +764,7 @@ public class FireMissionManager : MonoBehaviour {
         }
 
         MissionFailsInRow++;
-        // After two fails in a row the tutorials are turned back on. Accepting a job resets the
+        // After two fails in a row the tutorials are turned back on. Completing a job resets the
         // count.
         if (MissionFailsInRow >= 2) {
             GoogleAnalytics.Instance.LogEvent("Mission Fails In Row", MissionFailsInRow + " Fails in a row",string.Empty,0);
@@ -793,6 +793,7 @@ public class FireMissionManager : MonoBehaviour {
         // The payout is whatever tip is left after the bonuses and deductions made during the
         // delivery.
         CashManager.playerCash += currentTipValue;
+        MissionFailsInRow = 0;
 
 
         GoogleAnalytics.Instance.LogEvent("Job Complete", "Job ID: " + LastPromptedMissionId,string.Empty,0);

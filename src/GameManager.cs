@@ -112,7 +112,7 @@ public class GameManager : MonoBehaviour
             }
         }
 
-        SetControlMethod(SaveDataManager.Instance.PlayerSettings.ControlMethod);
+        SetControlMethod(SaveDataManager.Instance.PlayerSettings.ControlMethod, false);
     }
 
     public void SetControllerUIMode()
@@ -150,7 +150,7 @@ public class GameManager : MonoBehaviour
                 Obj.SetActive(!WantVehicleMode);
             }
 
-            CameraManager.Instance.SetCameraMode(WantVehicleMode ? CameraManager.CameraMode.VehicleBackMain : CameraManager.CameraMode.WalkingBase);
+            CameraManager.Instance.SetCameraMode(WantVehicleMode ? CameraManager.CameraMode.IngameDriving : CameraManager.CameraMode.IngameWalking);
             Player.SetSpawnPosition(VehicleManager.Instance.GetActiveVehicle().ExitTransform.position, VehicleManager.Instance.GetActiveVehicle().ExitTransform.forward);
             Player.gameObject.SetActive(!WantVehicleMode);
             Hose.SetActive(!WantVehicleMode);
@@ -252,7 +252,7 @@ public class GameManager : MonoBehaviour
 	{
         ScreenManager.Instance.SetScreen(ScreenManager.ScreenType.Menu, true);
         
-        SetControlMethod(SaveDataManager.Instance.PlayerSettings.ControlMethod);
+        SetControlMethod(SaveDataManager.Instance.PlayerSettings.ControlMethod, false);
         SetHandedMode(SaveDataManager.Instance.PlayerSettings.IsRightHanded, true);
         
         float RotationSense = SaveDataManager.Instance.PlayerSettings.RotationSensitivity;
@@ -287,9 +287,17 @@ public class GameManager : MonoBehaviour
         }
     }
 
-    public void SetControlMethod(ControlMethods InMethod)
+    public void SetControlMethod(ControlMethods InMethod, bool IsUserAction = true)
     {
         SelectedControlMethod = InMethod;
+
+        if (IsUserAction)
+        {
+            SaveDataManager.Instance.PlayerSettings.ControlMethod = InMethod;
+            SaveDataManager.Instance.PlayerAnalytics.HasSelectedControls = true;
+            SaveDataManager.Instance.SaveSingle(SaveDataManager.SaveDataTypes.SavedData_Settings);
+            SaveDataManager.Instance.SaveSingle(SaveDataManager.SaveDataTypes.SavedData_Analytics);
+        }
 
         if (!InputManager.Instance.IsControllerActive)
         {
@@ -374,7 +382,7 @@ public class GameManager : MonoBehaviour
                     InputManager.Instance.SetTouchHandbrake(1);
                 }
 
-                if (InputManager.Instance.GetRightButtonDown())
+                if (InputManager.Instance.GetRightButtonUp())
                 {
                     InputManager.Instance.SetTouchHandbrake(0);
                 }
@@ -494,21 +502,6 @@ public class GameManager : MonoBehaviour
         CameraManager.Instance.SetCameraAngle(CameraManager.Instance.CameraAngle, false);
         CameraManager.Instance.SetInitialCamera(Vehicle.Camera3rdPersonTransform);
         
-        if (!AlwaysAskControlSelection)
-        {
-            if (AskControlSelectionFirstLaunch && !SaveDataManager.Instance.PlayerAnalytics.HasSelectedControls)
-            {
-                ScreenManager.Instance.SetScreen(ScreenManager.ScreenType.ControlSelect, true);
-            }
-        }
-        else
-        {
-            if (!InputManager.Instance.IsControllerActive)
-            {
-                ScreenManager.Instance.SetScreen(ScreenManager.ScreenType.ControlSelect, true);
-            }
-        }
-
         if (AlwaysAskVehicleSelection)
         {
             ScreenManager.Instance.SetScreen(ScreenManager.ScreenType.BikeSelect, true);
@@ -517,6 +510,21 @@ public class GameManager : MonoBehaviour
         else
         {
             ScreenManager.Instance.SetScreen(ScreenManager.ScreenType.Ingame, true);
+        }
+
+        if (!AlwaysAskControlSelection)
+        {
+            if (AskControlSelectionFirstLaunch && !SaveDataManager.Instance.PlayerAnalytics.HasSelectedControls)
+            {
+                ScreenManager.Instance.SetScreen(ScreenManager.ScreenType.ControlSelect, false);
+            }
+        }
+        else
+        {
+            if (!InputManager.Instance.IsControllerActive)
+            {
+                ScreenManager.Instance.SetScreen(ScreenManager.ScreenType.ControlSelect, false);
+            }
         }
 
         yield return null;

@@ -51,7 +51,13 @@ public class SuperFuntimeFadeScript : MonoBehaviour {
         }
 	}
     public void startFadeIn(bool inFlippedMode = false) {
+        flippedMode = inFlippedMode;
+        countyBit = 1.0f;
+        state = STATE_FADEIN;
+        targetSprite.gameObject.SetActive(true);
     }
     public void startFadeOut() {
+        countyBit = targetSprite.alpha;
+        state = STATE_FADEOUT;
     }
 }

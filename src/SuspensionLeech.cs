@@ -170,6 +170,7 @@ public class SuspensionLeech : MonoBehaviour
 					spring.spring = springForce;
 				}
 				spring.spring = springForce;
+				spring.damper = finalDamper;
 
 				col.suspensionSpring = spring;
 

@@ -11,6 +11,10 @@ public class UnfreezeManager : MonoBehaviour {
     Instance = this;
   }
 
+  void Start() {
+    ShowAllPhysicalObjects();
+  }
+
   [ContextMenu("PopulateList")]
   public void PopulateList() {
     // The list is built from the editor context menu, so props added later stay out until this is

@@ -110,8 +110,17 @@ public class VehicleHandler : MonoBehaviour
 	{
 		if (CollisionData.collider.CompareTag("AI"))
 		{
-			// Holds the hitch for five physics steps after touching anything tagged "AI".
+			// Holds the hitch for five physics steps after touching anything tagged "AI"; crashes cost tip.
 			MarkUnbreakableTrailer(5);
+			FireMissionManager.Instance.stuntManager.HitAnotherCar();
+		}
+		else if (CollisionData.collider.GetComponentInParent<Pedestrian>() != null)
+		{
+			FireMissionManager.Instance.stuntManager.HitPedestrian();
+		}
+		else if (CollisionData.collider.GetComponentInParent<CobjectBuilding>() != null)
+		{
+			FireMissionManager.Instance.stuntManager.HitBuilding();
 		}
 	}
 

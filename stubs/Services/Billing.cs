@@ -1,0 +1,39 @@
+// Stand-in for the Google Play billing plugin: purchase events, receipts and the item list; nothing here ever completes a purchase, so everything stays unpaid.
+using UnityEngine;
+using System;
+using System.Collections.Generic;
+
+public static class GoogleIABAgent
+{
+	public static event Action<GoogleIABReceipt> OnPurchaseCompleted;
+	public static event Action<string, string> OnPurchaseFailed;
+	public static event Action<string> OnPurchaseCancelled;
+}
+
+public class GoogleIABReceipt
+{
+	public string sku;
+}
+
+[Serializable]
+public class IABInventory
+{
+	public string sku;
+}
+
+public class IAB_Manager : MonoBehaviour
+{
+	public static IAB_Manager Instance;
+
+	public List<IABInventory> Items = new List<IABInventory>();
+
+	void Awake ()
+	{
+		Instance = this;
+	}
+
+	public IABInventory GetItem (string sku)
+	{
+		return Items.Find(Item => Item.sku == sku);
+	}
+}
