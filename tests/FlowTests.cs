@@ -95,6 +95,15 @@ public class FlowTests : GameTest
 	}
 
 	[Fact]
+	public void LowQualityLoadsLessTraffic()
+	{
+		Start(RuntimePlatform.Android, true);
+		Click("Play");
+		Seconds(2f);
+		Assert.Equal(35, Game.Traffic.TotalAIVehicles);
+	}
+
+	[Fact]
 	public void BackKeyPausesThenTogglesBackScreenAndResumeRestores()
 	{
 		// Outside the game the back key opens the back screen, and closing it unpauses.

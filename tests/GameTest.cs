@@ -21,12 +21,12 @@ public abstract class GameTest : IDisposable
 		Start();
 	}
 
-	protected void Start(RuntimePlatform Platform = RuntimePlatform.Android)
+	protected void Start(RuntimePlatform Platform = RuntimePlatform.Android, bool LowQuality = false)
 	{
 		EngineHost.Reset();
 		CashManager.cacheDirty = true;
 		EngineHost.Log = Log.Add;
-		Game = Scene.Build(Platform);
+		Game = Scene.Build(Platform, LowQuality);
 		EngineHost.Frame();
 	}
 

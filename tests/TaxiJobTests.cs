@@ -145,11 +145,15 @@ public class TaxiJobTests : GameTest
 		Assert.False(M.MissionTimeContainer.activeSelf);
 		Assert.Equal(1, PlayerPrefs.GetInt("Analytics_TotalJobsFailed"));
 
-		// A second fail in a row (the Windows debug key O, as no job runs): the next prompt comes
-		// 45 s on (accepting cleared the decline) and shows the accept tutorial again.
-		Press(KeyCode.O);
-		Assert.Equal(2, PlayerPrefs.GetInt("Analytics_TotalJobsFailed"));
+		// The next prompt comes 45 s on (accepting cleared the decline), without the tutorial.
 		Assert.InRange(Until(() => Prompted, 50f), 44.8f, 45.2f);
+		Assert.False(Game.Label("TutorialPad0").gameObject.activeSelf);
+
+		// A second accepted job out of time in a row brings the accept tutorial back.
+		Press(KeyCode.LeftShift);
+		Until(() => !M.MissionTimeContainer.activeSelf, 50f);
+		Assert.Equal(2, PlayerPrefs.GetInt("Analytics_TotalJobsFailed"));
+		Until(() => Prompted, 50f);
 		Assert.True(Game.Label("TutorialPad0").gameObject.activeSelf);
 	}
 
