@@ -32,9 +32,7 @@ namespace EVP
 			for (int i = 0; i < wheels.Length; i++)
 			{
 				WheelData Data = new WheelData();
-				Data.wheel = wheels[i];
 				Data.collider = wheels[i].wheelCollider;
-				Data.transform = wheels[i].wheelCollider != null ? wheels[i].wheelCollider.transform : null;
 				wheelData[i] = Data;
 			}
 		}

@@ -19,7 +19,6 @@ public class UIWidget : MonoBehaviour
 
 	public AnchorPoint rightAnchor = new AnchorPoint();
 	public int width = 100;
-	public int height = 100;
 
 	Color mColor = Color.white;
 

@@ -7,7 +7,6 @@ public class AdMob_Manager : MonoBehaviour
 	public static AdMob_Manager Instance;
 
 	public bool EnableAdMob = true;
-	public bool BannerWantedVisible;
 	public bool IntWantedVisible;
 
 	// Nothing loads without an ad network, so an interstitial is never loading and never ready.
@@ -31,21 +30,16 @@ public class AdMob_Manager : MonoBehaviour
 
 	public void HideBanner (bool destroy)
 	{
-		BannerWantedVisible = false;
 	}
 
 	public void DestroyBanner ()
 	{
-		BannerWantedVisible = false;
 	}
 }
 
 public static class IAS_Manager
 {
-	public static int BannerRefreshes;
-
 	public static void RefreshBanners (int jsonFileId, int adType, bool forceChange, Action onRefreshed)
 	{
-		BannerRefreshes++;
 	}
 }

@@ -18,7 +18,7 @@ public class OSNotificationOpenedResult
 
 public class OneSignal
 {
-	public enum OSInFocusDisplayOption { None, InAppAlert, Notification }
+	public enum OSInFocusDisplayOption { None, InAppAlert }
 
 	public delegate void NotificationOpened (OSNotificationOpenedResult result);
 	public delegate void NotificationReceived (OSNotification notification);

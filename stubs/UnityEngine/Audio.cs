@@ -11,7 +11,6 @@ namespace UnityEngine
 	public static class AudioListener
 	{
 		public static bool pause;
-		public static float volume = 1f;
 	}
 
 	public class AudioSource : Behaviour

@@ -17,7 +17,6 @@ namespace UnityEngine
 		public static float maximumDeltaTime { get; set; } = 1f / 3f;
 		public static float time => inFixed ? fixedTime : frameTime;
 		public static float fixedTime { get; private set; }
-		public static float unscaledTime { get; private set; }
 		public static float realtimeSinceStartup { get; private set; }
 		public static int frameCount { get; private set; }
 		public static float timeScale { get => scale; set => scale = Mathf.Max(0f, value); }
@@ -27,7 +26,6 @@ namespace UnityEngine
 		{
 			frameCount++;
 			unscaledDeltaTime = unscaled;
-			unscaledTime += unscaled;
 			realtimeSinceStartup += unscaled;
 			dt = Mathf.Min(unscaled, maximumDeltaTime) * scale;
 			frameTime += dt;
@@ -38,7 +36,7 @@ namespace UnityEngine
 		internal static void Reset()
 		{
 			dt = 0; fdt = 0.02f; scale = 1f; inFixed = false; maximumDeltaTime = 1f / 3f;
-			unscaledDeltaTime = smoothDeltaTime = fixedTime = unscaledTime = realtimeSinceStartup = frameTime = 0; frameCount = 0;
+			unscaledDeltaTime = smoothDeltaTime = fixedTime = realtimeSinceStartup = frameTime = 0; frameCount = 0;
 		}
 	}
 
@@ -51,20 +49,18 @@ namespace UnityEngine
 		public static int Range(int min, int max) => max <= min ? min : rng.Next(min, max);
 	}
 
-	public enum LogType { Error, Assert, Warning, Log, Exception }
+	public enum LogType { }
 
 	public static class Debug
 	{
 		public static void Log(object message) => EngineHost.Log(message?.ToString() ?? "Null");
-		public static void Log(object message, Object context) => Log(message);
 		public static void LogWarning(object message) => Log("Warning: " + message);
-		public static void LogWarning(object message, Object context) => LogWarning(message);
 		public static void LogError(object message) => Log("Error: " + message);
 		public static void LogError(object message, Object context) => LogError(message);
 		public static void Break() { }
 	}
 
-	public enum RuntimePlatform { OSXEditor = 0, OSXPlayer = 1, WindowsPlayer = 2, WindowsEditor = 7, IPhonePlayer = 8, Android = 11, LinuxPlayer = 13 }
+	public enum RuntimePlatform { WindowsPlayer = 2, Android = 11 }
 
 	public static class Application
 	{
@@ -72,20 +68,20 @@ namespace UnityEngine
 		public static bool isPlaying => true;
 		public static string identifier { get; set; } = "com.game.taxi";
 		public static bool runInBackground { get; set; }
-		public static int targetFrameRate { get; set; } = -1;
+		public static int targetFrameRate { get; set; }
 		public static void OpenURL(string url) => EngineHost.Log("OpenURL: " + url);
 		public static void Quit() { EngineHost.QuitRequested = true; EngineHost.Quit(); }
-		internal static void Reset() { platform = RuntimePlatform.Android; runInBackground = false; targetFrameRate = -1; }
+		internal static void Reset() => platform = RuntimePlatform.Android;
 	}
 
-	public static class SleepTimeout { public const int NeverSleep = -1, SystemSetting = -2; }
+	public static class SleepTimeout { public const int NeverSleep = -1; }
 
 	public static class Screen
 	{
 		public static int width { get; set; } = 1280;
 		public static int height { get; set; } = 720;
-		public static int sleepTimeout { get; set; } = SleepTimeout.SystemSetting;
-		internal static void Reset() { width = 1280; height = 720; sleepTimeout = SleepTimeout.SystemSetting; }
+		public static int sleepTimeout { get; set; }
+		internal static void Reset() { width = 1280; height = 720; }
 	}
 
 	// Kept as "key<TAB>type<TAB>value" lines in playerprefs.txt under $UNITY_PLAYERPREFS_DIR (else ./.prefs).
@@ -114,13 +110,9 @@ namespace UnityEngine
 		internal static void Forget() => data = null;
 		public static void SetInt(string key, int value) => Data[key] = value;
 		public static void SetFloat(string key, float value) => Data[key] = value;
-		public static void SetString(string key, string value) => Data[key] = value;
 		public static int GetInt(string key, int defaultValue = 0) => Data.TryGetValue(key, out object v) && v is int i ? i : defaultValue;
 		public static float GetFloat(string key, float defaultValue = 0f) => Data.TryGetValue(key, out object v) && v is float f ? f : defaultValue;
-		public static string GetString(string key, string defaultValue = "") => Data.TryGetValue(key, out object v) && v is string s ? s : defaultValue;
 		public static bool HasKey(string key) => Data.ContainsKey(key);
-		public static void DeleteKey(string key) => Data.Remove(key);
-		public static void DeleteAll() => Data.Clear();
 		public static void Save()
 		{
 			if (data == null) return;
@@ -155,7 +147,5 @@ namespace UnityEngine
 			}
 		}
 		public static int NameToLayer(string layerName) { for (int i = 0; i < 32; i++) if (!string.IsNullOrEmpty(Names[i]) && Names[i] == layerName) return i; return -1; }
-		public static string LayerToName(int layer) => layer >= 0 && layer < 32 ? Names[layer] ?? "" : "";
-		public static int GetMask(params string[] layerNames) { int m = 0; foreach (string n in layerNames) { int l = NameToLayer(n); if (l >= 0) m |= 1 << l; } return m; }
 	}
 }

@@ -15,12 +15,9 @@ namespace UnityEngine
 
 		internal static readonly List<GameObject> Objects = new List<GameObject>();
 		internal static readonly List<Coroutine> coroutines = new List<Coroutine>();
-		internal static readonly List<Invocation> invokes = new List<Invocation>();
 		static readonly List<KeyValuePair<Object, float>> pendingDestroy = new List<KeyValuePair<Object, float>>();
 		static float fixedAccumulator;
 		static bool quitDone;
-
-		internal class Invocation { public MonoBehaviour owner; public string method; public float time, repeat; }
 
 		public static void Frames(int count) { for (int i = 0; i < count; i++) Frame(); }
 		public static void Seconds(float seconds) { int n = Mathf.Max(1, (int)Math.Ceiling(seconds / FrameTime - 1e-4)); Frames(n); }
@@ -48,13 +45,6 @@ namespace UnityEngine
 			}
 			foreach (MonoBehaviour m in list) if (Running(m)) Run(m, "Update", null, false);
 			RunCoroutines(false);
-			foreach (Invocation i in invokes.ToArray())
-			{
-				if (!i.owner) { invokes.Remove(i); continue; }
-				if (i.time > Time.time || !invokes.Contains(i)) continue;
-				if (i.repeat > 0) i.time += i.repeat; else invokes.Remove(i);
-				CallMessage(i.owner, i.method, null);
-			}
 			foreach (MonoBehaviour m in list) if (Running(m)) Run(m, "LateUpdate", null, false);
 			UpdateRenderersAndAudio();
 			RunCoroutines(true);
@@ -69,10 +59,10 @@ namespace UnityEngine
 		{
 			foreach (GameObject g in Objects.ToArray()) if (g.transform.parentT == null) DestroyNow(g);
 			foreach (GameObject g in Objects.ToArray()) DestroyNow(g);
-			Objects.Clear(); coroutines.Clear(); invokes.Clear(); pendingDestroy.Clear();
+			Objects.Clear(); coroutines.Clear(); pendingDestroy.Clear();
 			fixedAccumulator = 0; quitDone = false; QuitRequested = false;
 			Time.Reset(); Input.Reset(); Physics.Reset(); Application.Reset(); Screen.Reset(); PlayerPrefs.Forget();
-			AudioListener.pause = false; AudioListener.volume = 1f;
+			AudioListener.pause = false;
 		}
 
 		public static void Quit()
@@ -82,8 +72,6 @@ namespace UnityEngine
 			Broadcast("OnApplicationQuit", null);
 			PlayerPrefs.Save();
 		}
-
-		public static void Focus(bool focused) => Broadcast("OnApplicationFocus", focused);
 
 		static void Broadcast(string method, object arg)
 		{
@@ -207,17 +195,17 @@ namespace UnityEngine
 		static void Run(MonoBehaviour m, string name, object arg, bool coroutineOk)
 		{
 			object r = CallMessageResult(m, name, arg, out bool found);
-			if (coroutineOk && r is IEnumerator e && m.go.activeInHierarchy) StartCoroutine(m, e, name);
+			if (coroutineOk && r is IEnumerator e && m.go.activeInHierarchy) StartCoroutine(m, e);
 		}
 
 		internal static void LogException(Exception e) => Log(e.GetType().Name + ": " + e.Message + "\n" + e.StackTrace);
 
 		// ---- coroutines ----
-		internal static Coroutine StartCoroutine(MonoBehaviour m, IEnumerator routine, string method)
+		internal static Coroutine StartCoroutine(MonoBehaviour m, IEnumerator routine)
 		{
 			if (routine == null) return null;
 			if (!m.go.activeInHierarchy) { Debug.LogError("Coroutine couldn't be started because the the game object '" + m.name + "' is inactive!"); return null; }
-			var co = new Coroutine { owner = m, routine = routine, method = method };
+			var co = new Coroutine { owner = m };
 			co.stack.Push(routine);
 			coroutines.Add(co);
 			Step(co);
@@ -304,7 +292,7 @@ namespace UnityEngine
 			return fieldCache[type] = l.ToArray();
 		}
 
-		internal static Object Clone(Object original, Vector3? pos, Quaternion? rot, Transform parent, bool worldStays)
+		internal static Object Clone(Object original, Vector3? pos, Quaternion? rot)
 		{
 			GameObject src = original as GameObject ?? (original as Component)?.gameObject;
 			if (src == null)
@@ -325,13 +313,8 @@ namespace UnityEngine
 			}
 			root.name = src.name + "(Clone)";
 			Transform t = root.transform;
-			if (parent != null) { t.parentT = parent; parent.children.Add(t); }
 			if (pos.HasValue) { t.position = pos.Value; t.rotation = rot.Value; }
-			else if (parent == null || worldStays)
-			{
-				t.position = src.transform.position; t.rotation = src.transform.rotation;
-				if (parent == null) t.localScale = src.transform.lossyScale;
-			}
+			else { t.position = src.transform.position; t.rotation = src.transform.rotation; t.localScale = src.transform.lossyScale; }
 			EngineHost.Objects.AddRange(made);
 			if (root.activeInHierarchy) EngineHost.Activate(root);
 			return (Object)map[original];

@@ -27,14 +27,8 @@ namespace UnityEngine
 		public static void Destroy(Object obj) => Destroy(obj, 0f);
 		public static void Destroy(Object obj, float t) { if (obj) EngineHost.QueueDestroy(obj, t); }
 		public static void DestroyImmediate(Object obj) => EngineHost.DestroyNow(obj);
-		public static void DestroyImmediate(Object obj, bool allowAssets) => EngineHost.DestroyNow(obj);
-		public static void DontDestroyOnLoad(Object obj) { }
-		public static T Instantiate<T>(T original) where T : Object => (T)Cloner.Clone(original, null, null, null, false);
-		public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object => (T)Cloner.Clone(original, position, rotation, null, true);
-		public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object => (T)Cloner.Clone(original, position, rotation, parent, true);
-		public static T Instantiate<T>(T original, Transform parent) where T : Object => (T)Cloner.Clone(original, null, null, parent, false);
-		public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object => (T)Cloner.Clone(original, null, null, parent, worldPositionStays);
-		public static Object Instantiate(Object original, Vector3 position, Quaternion rotation) => Cloner.Clone(original, position, rotation, null, true);
+		public static T Instantiate<T>(T original) where T : Object => (T)Cloner.Clone(original, null, null);
+		public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object => (T)Cloner.Clone(original, position, rotation);
 	}
 
 	public enum SendMessageOptions { RequireReceiver, DontRequireReceiver }
@@ -47,7 +41,6 @@ namespace UnityEngine
 		string _tag = "Untagged";
 		public string tag { get => _tag; set => _tag = value ?? "Untagged"; }
 
-		public GameObject() : this("New Game Object") { }
 		public GameObject(string name) : this(name, true) { }
 		internal GameObject(string name, bool register)
 		{
@@ -101,7 +94,6 @@ namespace UnityEngine
 			return c;
 		}
 		public T GetComponent<T>() { foreach (Component c in components) if (c is T t && !c.destroyed) return t; return default; }
-		public Component GetComponent(Type type) { foreach (Component c in components) if (type.IsInstanceOfType(c) && !c.destroyed) return c; return null; }
 		public T[] GetComponents<T>() { var l = new List<T>(); foreach (Component c in components) if (c is T t && !c.destroyed) l.Add(t); return l.ToArray(); }
 		public T GetComponentInChildren<T>() => GetComponentInChildren<T>(false);
 		public T GetComponentInChildren<T>(bool includeInactive)
@@ -117,7 +109,6 @@ namespace UnityEngine
 			}
 			return default;
 		}
-		public T[] GetComponentsInChildren<T>() => GetComponentsInChildren<T>(false);
 		public T[] GetComponentsInChildren<T>(bool includeInactive) { var l = new List<T>(); if (includeInactive || activeInHierarchy) Collect(l, includeInactive); return l.ToArray(); }
 		void Collect<T>(List<T> l, bool includeInactive)
 		{
@@ -154,19 +145,12 @@ namespace UnityEngine
 		public Transform transform => go?.transform;
 		internal virtual void Activated() { }
 		public override string name { get => go != null ? go.name : base.name; set { if (go != null) go.name = value; else base.name = value; } }
-		public string tag { get => go.tag; set => go.tag = value; }
 		public bool CompareTag(string t) => go.CompareTag(t);
 		public T GetComponent<T>() => go.GetComponent<T>();
-		public Component GetComponent(Type type) => go.GetComponent(type);
 		public T GetComponentInChildren<T>() => go.GetComponentInChildren<T>(false);
-		public T GetComponentInChildren<T>(bool includeInactive) => go.GetComponentInChildren<T>(includeInactive);
 		public T[] GetComponentsInChildren<T>() => go.GetComponentsInChildren<T>(false);
 		public T[] GetComponentsInChildren<T>(bool includeInactive) => go.GetComponentsInChildren<T>(includeInactive);
 		public T GetComponentInParent<T>() => go.GetComponentInParent<T>();
-		public T GetComponentInParent<T>(bool includeInactive) => go.GetComponentInParent<T>(includeInactive);
-		public void SendMessage(string methodName) => go.SendMessage(methodName);
-		public void SendMessage(string methodName, object value) => go.SendMessage(methodName, value);
-		public void SendMessage(string methodName, object value, SendMessageOptions options) => go.SendMessage(methodName, value, options);
 	}
 
 	public class Behaviour : Component
@@ -182,7 +166,6 @@ namespace UnityEngine
 				if (this is MonoBehaviour m && !destroyed) EngineHost.EnabledChanged(m);
 			}
 		}
-		public bool isActiveAndEnabled => _enabled && go != null && go.activeInHierarchy;
 	}
 
 	[AttributeUsage(AttributeTargets.Field, AllowMultiple = true)] public class HeaderAttribute : Attribute { public HeaderAttribute(string header) { } }

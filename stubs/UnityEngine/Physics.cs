@@ -6,9 +6,9 @@ using System.Runtime.CompilerServices;
 namespace UnityEngine
 {
 	[Flags]
-	public enum RigidbodyConstraints { None = 0, FreezePositionX = 2, FreezePositionY = 4, FreezePositionZ = 8, FreezeRotationX = 16, FreezeRotationY = 32, FreezeRotationZ = 64, FreezePosition = 14, FreezeRotation = 112, FreezeAll = 126 }
-	public enum RigidbodyInterpolation { None, Interpolate, Extrapolate }
-	public enum ConfigurableJointMotion { Locked, Limited, Free }
+	public enum RigidbodyConstraints { None = 0, FreezeAll = 126 }
+	public enum RigidbodyInterpolation { None, Interpolate }
+	public enum ConfigurableJointMotion { Locked }
 
 	public class Rigidbody : Component
 	{
@@ -109,21 +109,14 @@ namespace UnityEngine
 	{
 		public Vector3 point, normal;
 		public float distance;
-		public Collider collider;
-		public Transform transform => collider != null ? collider.transform : null;
-		public Rigidbody rigidbody => collider != null ? collider.attachedRigidbody : null;
 	}
-
-	public struct ContactPoint { public Vector3 point, normal; }
 
 	public class Collision
 	{
 		public Collider collider;
 		public Vector3 relativeVelocity;
-		public ContactPoint[] contacts;
 		public Rigidbody rigidbody => collider.attachedRigidbody;
 		public GameObject gameObject => rigidbody != null ? rigidbody.gameObject : collider.gameObject;
-		public Transform transform => gameObject.transform;
 	}
 
 	public static class Physics
@@ -133,7 +126,7 @@ namespace UnityEngine
 		public static bool autoSyncTransforms;
 		static HashSet<long> contacts = new HashSet<long>();
 
-		internal static void Reset() { gravity = new Vector3(0, -9.81f, 0); autoSyncTransforms = false; contacts.Clear(); }
+		internal static void Reset() { gravity = new Vector3(0, -9.81f, 0); contacts.Clear(); }
 		static long Key(Collider a, Collider b) { long x = a.GetInstanceID(), y = b.GetInstanceID(); return x < y ? x << 32 | y : y << 32 | x; }
 
 		[MethodImpl(MethodImplOptions.AggressiveOptimization)]
@@ -170,7 +163,7 @@ namespace UnityEngine
 			}
 			if (tmin > tmax || tmin < 0f || tmin > maxDistance) return false;
 			Vector3 n = Vector3.zero; n[axis] = sign;
-			hit = new RaycastHit { point = origin + dir * tmin, distance = tmin, collider = c, normal = t.TransformDirection(n).normalized };
+			hit = new RaycastHit { point = origin + dir * tmin, distance = tmin, normal = t.TransformDirection(n).normalized };
 			return true;
 		}
 
@@ -303,15 +296,9 @@ namespace UnityEngine
 
 		static Collision MakeCollision(Collider self, Collider other)
 		{
-			Bounds a = B(self), b = B(other);
-			Vector3 mn = Vector3.Max(a.min, b.min), mx = Vector3.Min(a.max, b.max);
-			int axis = 0; float least = float.MaxValue;
-			for (int i = 0; i < 3; i++) if (mx[i] - mn[i] < least) { least = mx[i] - mn[i]; axis = i; }
-			Vector3 n = Vector3.zero; n[axis] = a.center[axis] >= b.center[axis] ? 1f : -1f;
 			Rigidbody rs = stepBody[self], ro = stepBody[other];
 			Vector3 rel = (rs != null ? rs.velocity : Vector3.zero) - (ro != null ? ro.velocity : Vector3.zero);
-			var cp = new ContactPoint { point = (mn + mx) * 0.5f, normal = n };
-			return new Collision { collider = other, relativeVelocity = rel, contacts = new[] { cp } };
+			return new Collision { collider = other, relativeVelocity = rel };
 		}
 
 		static void Send(Collider to, Collision arg)

@@ -9,8 +9,6 @@ namespace UnityEngine
 		public static Shader Find(string name) => new Shader { name = name };
 	}
 
-	public class Texture : Object { }
-
 	public class Material : Object
 	{
 		public Shader shader;
@@ -100,13 +98,9 @@ namespace UnityEngine
 
 	public class Animator : Behaviour
 	{
-		public float speed = 1f;
-		readonly Dictionary<string, float> parameters = new Dictionary<string, float>();
 		public string CurrentState { get; private set; } = "";
 		public void Play(string stateName, int layer = -1, float normalizedTime = 0f) => CurrentState = stateName;
 		public void CrossFadeInFixedTime(string stateName, float duration, int layer = -1, float fixedTime = 0f) => CurrentState = stateName;
-		public void SetFloat(string n, float v) => parameters[n] = v;
-		public float GetFloat(string n) => parameters.TryGetValue(n, out float v) ? v : 0f;
 	}
 
 	public class ParticleSystem : Component
@@ -127,9 +121,8 @@ namespace UnityEngine
 		{
 			internal ParticleSystem ps;
 			public MinMaxCurve gravityModifier { get => ps.gravity; set => ps.gravity = value; }
-			public bool playOnAwake { get => ps.playOnAwakeV; set => ps.playOnAwakeV = value; }
 		}
-		internal bool emissionEnabled = true, playOnAwakeV = true;
+		internal bool emissionEnabled = true;
 		internal MinMaxCurve rate = 10f, gravity = 0f;
 		bool playing;
 		public EmissionModule emission => new EmissionModule { ps = this };
@@ -138,23 +131,20 @@ namespace UnityEngine
 		public void Play(bool withChildren = true) { playing = true; Children(withChildren, p => p.Play(false)); }
 		public void Stop(bool withChildren = true) { playing = false; Children(withChildren, p => p.Stop(false)); }
 		void Children(bool with, Action<ParticleSystem> a) { if (with) foreach (ParticleSystem p in GetComponentsInChildren<ParticleSystem>(true)) if (p != this) a(p); }
-		internal override void Activated() { if (playOnAwakeV) Play(false); }
+		internal override void Activated() => Play(false);
 	}
 
 	public struct Keyframe
 	{
-		public float time, value, inTangent, outTangent;
-		public Keyframe(float time, float value) { this.time = time; this.value = value; inTangent = outTangent = 0; }
-		public Keyframe(float time, float value, float inTangent, float outTangent) { this.time = time; this.value = value; this.inTangent = inTangent; this.outTangent = outTangent; }
+		public float time, value;
+		public Keyframe(float time, float value) { this.time = time; this.value = value; }
 	}
 
 	[Serializable]
 	public class AnimationCurve
 	{
 		Keyframe[] k;
-		public AnimationCurve(params Keyframe[] keys) { this.keys = keys; }
-		public Keyframe[] keys { get => (Keyframe[])k.Clone(); set { k = (Keyframe[])(value ?? new Keyframe[0]).Clone(); Array.Sort(k, (a, b) => a.time.CompareTo(b.time)); } }
-		public int length => k.Length;
+		public AnimationCurve(params Keyframe[] keys) { k = (Keyframe[])keys.Clone(); Array.Sort(k, (a, b) => a.time.CompareTo(b.time)); }
 		// Linear between keys, held flat outside them.
 		public float Evaluate(float t)
 		{

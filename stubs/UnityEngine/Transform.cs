@@ -14,7 +14,6 @@ namespace UnityEngine
 
 		public Quaternion localRotation { get => _localRotation; set => _localRotation = Quaternion.Normalize(value); }
 		public Transform parent { get => parentT; set => SetParent(value, true); }
-		public Transform root { get { Transform t = this; while (t.parentT != null) t = t.parentT; return t; } }
 		public int childCount => children.Count;
 		public Transform GetChild(int i) => children[i];
 		public IEnumerator GetEnumerator() => children.ToArray().GetEnumerator();
@@ -31,7 +30,6 @@ namespace UnityEngine
 			}
 			return t;
 		}
-		public void SetParent(Transform p) => SetParent(p, true);
 		public void SetParent(Transform p, bool worldPositionStays)
 		{
 			if (p == parentT) return;
@@ -83,7 +81,6 @@ namespace UnityEngine
 		internal Vector3 InverseTransformVector(Vector3 v) => InverseTransformPoint(v) - InverseTransformPoint(Vector3.zero);
 
 		public void LookAt(Transform target) => LookAt(target.position, Vector3.up);
-		public void LookAt(Transform target, Vector3 worldUp) => LookAt(target.position, worldUp);
 		public void LookAt(Vector3 target) => LookAt(target, Vector3.up);
 		public void LookAt(Vector3 target, Vector3 worldUp) { Vector3 d = target - position; if (d != Vector3.zero) rotation = Quaternion.LookRotation(d, worldUp); }
 	}
