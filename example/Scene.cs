@@ -316,8 +316,8 @@ public class Scene
 		Cargo.AddComponent<MeshRenderer>();
 
 		// ---- Player vehicles, parked on the spawn with their trailers behind (EnterGame hides them) ----
-		Vehicles.Vehicles.Add(MakeVehicle(R, "Taxi", 0, Cargo, 18f));
-		VehicleData Limo = MakeVehicle(R, "Limo", 1, Cargo, 24f);
+		Vehicles.Vehicles.Add(MakeVehicle(R, "Taxi", Cargo, 18f));
+		VehicleData Limo = MakeVehicle(R, "Limo", Cargo, 24f);
 		Limo.unlockAt200Dollars = true;
 		Limo.MilageNeededToUse = 5;
 		Limo.JobsNeededToUse = 3;
@@ -349,7 +349,7 @@ public class Scene
 		GameObject Showroom = Obj("MenuTaxiModel", R, new Vector3(0, 0, -500));
 		Showroom.AddComponent<MeshRenderer>();
 
-		MakeUI(R, Sound, Messages, Popups, Fuel, Showroom, Hose);
+		MakeUI(R, Messages, Popups, Fuel, Showroom);
 
 		// ---- GameManager's inspector ----
 		Game.MainAudioMixer = new AudioMixer();
@@ -361,7 +361,7 @@ public class Scene
 		Game.menuModels = new[] { Showroom };
 	}
 
-	VehicleData MakeVehicle(Transform R, string Name, int Id, GameObject Cargo, float TopSpeed)
+	VehicleData MakeVehicle(Transform R, string Name, GameObject Cargo, float TopSpeed)
 	{
 		VehicleData V = new VehicleData();
 		V.BikeName = Name;
@@ -435,7 +435,7 @@ public class Scene
 		return new EVP.Wheel { wheelCollider = C, wheelTransform = Obj("Model", O.transform).transform, steer = Steer };
 	}
 
-	void MakeUI(Transform R, SoundManager Sound, IngameMessageManager Messages, MessagePopupManager Popups, FuelManager Fuel, GameObject Showroom, GameObject Hose)
+	void MakeUI(Transform R, IngameMessageManager Messages, MessagePopupManager Popups, FuelManager Fuel, GameObject Showroom)
 	{
 		UI = Obj("UI Root", R);
 		// The interface lives far from the world, so the buttons' colliders never touch a vehicle.

@@ -27,7 +27,6 @@ public class InputManager : MonoBehaviour
 	public class ControllerData
 	{
 		public ButtonMapType Type = ButtonMapType.Keyboard;
-		public string Name = "";
 	}
 
 	public static InputManager Instance;
@@ -60,13 +59,11 @@ public class InputManager : MonoBehaviour
 		bool WantActive = IsControllerActive;
 		if (PadName != null)
 		{
-			MainController.Name = PadName;
 			MainController.Type = PadType(PadName.ToLowerInvariant());
 			WantActive = true;
 		}
 		else if (KeyboardUsed())
 		{
-			MainController.Name = "Keyboard";
 			MainController.Type = ButtonMapType.Keyboard;
 			WantActive = true;
 		}

@@ -9,10 +9,6 @@ public class VehicleManager : MonoBehaviour
 {
 	public enum SirenTypes
 	{
-		None,
-		Fire,
-		Police,
-		Ambulance
 	}
 
 	public static VehicleManager Instance;
