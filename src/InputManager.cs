@@ -37,7 +37,7 @@ public class InputManager : MonoBehaviour
 
 	readonly Dictionary<string, float> TouchAxes = new Dictionary<string, float>();
 
-	static readonly KeyCode[] KeyboardKeys = { KeyCode.W, KeyCode.A, KeyCode.S, KeyCode.D, KeyCode.UpArrow, KeyCode.DownArrow, KeyCode.LeftArrow, KeyCode.RightArrow, KeyCode.Escape, KeyCode.LeftShift, KeyCode.Q, KeyCode.C };
+	static readonly KeyCode[] KeyboardKeys = { KeyCode.W, KeyCode.A, KeyCode.S, KeyCode.D, KeyCode.UpArrow, KeyCode.DownArrow, KeyCode.LeftArrow, KeyCode.RightArrow, KeyCode.LeftShift, KeyCode.Q, KeyCode.C };
 
 	void Awake()
 	{

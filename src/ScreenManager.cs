@@ -41,7 +41,6 @@ public class ScreenManager : MonoBehaviour
 		}
 
 		Screens[(int)Type].SetActive(true);
-		Debug.Log("Screen: " + Type);
 	}
 
 	public void HideScreen(ScreenType Type)
