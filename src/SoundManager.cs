@@ -27,9 +27,6 @@ public class SoundManager : MonoBehaviour
 	public List<AudioClip> Sounds = new List<AudioClip>();
 	public AudioSource MusicSource;
 
-	// The source each sound last played on, so it can be paused and resumed.
-	Dictionary<SoundList, AudioSource> LastSources = new Dictionary<SoundList, AudioSource>();
-
 	void Awake()
 	{
 		Instance = Instance == null ? this : Instance;
@@ -43,7 +40,6 @@ public class SoundManager : MonoBehaviour
 		MusicSource.clip = Sounds[(int)Sound];
 		MusicSource.loop = Sound == SoundList.MenuMusic;
 		MusicSource.Play();
-		LastSources[Sound] = MusicSource;
 	}
 
 	public void PlaySound(SoundList Sound, Vector3 Position, float Volume, float Pitch, bool Loop)
@@ -58,7 +54,6 @@ public class SoundManager : MonoBehaviour
 		Source.loop = Loop;
 		Source.spatialBlend = 1;
 		Source.Play();
-		LastSources[Sound] = Source;
 
 		if (!Loop && Source.clip != null)
 			Destroy(SoundObject, Source.clip.length / Pitch);
@@ -66,15 +61,15 @@ public class SoundManager : MonoBehaviour
 
 	public void PauseSound(SoundList Sound)
 	{
-		AudioSource Source;
-		if (LastSources.TryGetValue(Sound, out Source) && Source != null && Source.clip == Sounds[(int)Sound])
-			Source.Pause();
+		// Only the 2D source plays a sound long enough to be paused.
+		if (MusicSource.clip == Sounds[(int)Sound])
+			MusicSource.Pause();
 	}
 
 	public void UnPauseSound(SoundList Sound)
 	{
-		AudioSource Source;
-		if (LastSources.TryGetValue(Sound, out Source) && Source != null && Source.clip == Sounds[(int)Sound])
-			Source.UnPause();
+		// Only the 2D source plays a sound long enough to be paused.
+		if (MusicSource.clip == Sounds[(int)Sound])
+			MusicSource.UnPause();
 	}
 }
