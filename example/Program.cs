@@ -102,10 +102,31 @@ public static class Program
 				case "scroll":
 					if (Target(Arg) is GameObject O) O.SendMessage("OnScroll", Num(W[2]), SendMessageOptions.DontRequireReceiver);
 					break;
+				case "doubleclick":
+					if (Target(Arg) is GameObject DC) DC.SendMessage("OnDoubleClick", SendMessageOptions.DontRequireReceiver);
+					break;
+				case "pinch":
+					// Two fingers dragging on the object, the second one moved D pixels away from the first.
+					if (Target(Arg) is GameObject Pi)
+					{
+						Touch(Arg, Pi, true);
+						Touch(Arg + "+", Pi, true);
+						Pi.SendMessage("OnDrag", Vector2.zero, SendMessageOptions.DontRequireReceiver);
+						Touches[Arg + "+"].pos.x += Num(W[2]);
+						Pi.SendMessage("OnDrag", new Vector2(Num(W[2]), 0), SendMessageOptions.DontRequireReceiver);
+						Release(Arg + "+");
+						Release(Arg);
+					}
+					break;
+				case "pad": Input.SetJoystickNames(Arg == "none" ? new string[0] : new[] { string.Join(" ", W, 1, W.Length - 1) }); break;
+				case "notify":
+					bool Opened = W[W.Length - 1] == "opened";
+					OneSignal.DeliverNotification(string.Join(" ", W, 1, W.Length - (Opened ? 2 : 1)), Opened);
+					break;
 				case "tilt": Input.acceleration = new Vector3(Num(W[1]), Num(W[2]), Num(W[3])); break;
 				case "quit": return false;
 				case "help":
-					Printer.Log("frames N | seconds S | hold KEY | release KEY | click NAME | press NAME | release NAME | drag NAME DX DY | scroll NAME D | tilt X Y Z | quit | # comment");
+					Printer.Log("frames N | seconds S | hold KEY | release KEY | click NAME | press NAME | release NAME | drag NAME DX DY | scroll NAME D | doubleclick NAME | pinch NAME D | tilt X Y Z | pad NAME | pad none | notify TITLE [opened] | quit | # comment");
 					break;
 				default: Printer.Log("unknown command: " + string.Join(" ", W)); break;
 			}

@@ -201,7 +201,7 @@ public class Scene
 		IngameMessageManager Messages = Obj("IngameMessageManager", M).AddComponent<IngameMessageManager>();
 		MessagePopupManager Popups = Obj("MessagePopupManager", M).AddComponent<MessagePopupManager>();
 
-		// ---- Main camera: body for the chase camera, water detection for the underwater overlay ----
+		// ---- Main camera: body for the chase camera, water detection for the underwater overlay, rain above it ----
 		GameObject CamObj = Obj("Main Camera", R, new Vector3(0, 6, -14));
 		CamObj.tag = "MainCamera";
 		Camera MainCam = CamObj.AddComponent<Camera>();
@@ -212,6 +212,9 @@ public class Scene
 		Cameras = CamObj.AddComponent<CameraManager>();
 		Cameras.MainCamera = MainCam;
 		Cameras.SkyboxTransform = Obj("Skybox", CamObj.transform).transform;
+		FollowTransform Rain = Obj("Rain", R).AddComponent<FollowTransform>();
+		Rain.FollowObject = CamObj.transform;
+		Rain.Offset = new Vector3(0, 10, 0);
 
 		// ---- Map 0 ----
 		GameObject Map = Obj("Map0", R);
@@ -265,26 +268,35 @@ public class Scene
 		// Traffic: two lanes (one each way) around the block, 80 waypoints each, so 120 cars fit
 		// and still have free points to move on to.
 		Transform LanesT = Obj("Lanes", MapT).transform;
-		for (int l = 0; l < 2; l++)
-		{
-			Transform Lane = Obj("Lane" + l, LanesT).transform;
-			float Half = l == 0 ? 150 : 145;
-			Vector3[] Corners = { new Vector3(-Half, 0, -Half + 100), new Vector3(-Half, 0, Half + 100), new Vector3(Half, 0, Half + 100), new Vector3(Half, 0, -Half + 100) };
-			if (l == 1) Array.Reverse(Corners);
-			const int Count = 80;
-			for (int i = 0; i < Count; i++)
-			{
-				float T = i * 4f / Count;
-				int Side = (int)T;
-				Vector3 From = Corners[Side], To = Corners[(Side + 1) % 4];
-				GameObject Point = Obj("Waypoint", Lane, Vector3.Lerp(From, To, T - Side));
-				Point.transform.rotation = Quaternion.LookRotation(To - From);
-				Waypoint W = Point.AddComponent<Waypoint>();
-				W.m_Index = 0;
-				W.m_Location = l == 0 ? Waypoint.WaypointLocation.loc_right : Waypoint.WaypointLocation.loc_left;
-			}
-			Traffic.Lanes.Add(Lane);
-		}
+		Lane(LanesT, 0, 0, 150, new Vector3(0, 0, 100), 80, false);
+		Lane(LanesT, 1, 0, 145, new Vector3(0, 0, 100), 80, true);
+
+		// ---- Map 1, 2 km east: its ground, spawn and one lane of traffic (hidden until chosen) ----
+		GameObject Map1 = Obj("Map1", R, new Vector3(2000, 0, 0));
+		Box(Obj("Ground", Map1.transform, new Vector3(0, -0.5f, 0)), Vector3.zero, new Vector3(400, 1, 400));
+		Transform Spawn1 = Obj("Spawn", Map1.transform).transform;
+		Lane(Obj("Lanes", Map1.transform).transform, 2, 1, 100, new Vector3(0, 0, 60), 40, false);
+		Map1.SetActive(false);
+
+		// Effects: the road's scrolling markings, a fountain's cascade, a shop window that fades
+		// as the player comes near, a street light's glow facing the player, fireworks. Further
+		// on: rain over the camera, a glow under the taxi, the showroom turning, messages fading in.
+		Material RoadPaint = Skin("road_markings");
+		GameObject Road = Obj("Road", MapT, new Vector3(0, 0.01f, 100));
+		Road.AddComponent<MeshRenderer>().sharedMaterial = RoadPaint;
+		Road.AddComponent<TextureScrollerRoads>().targMaterial = RoadPaint;
+		GameObject Fountain = Obj("Fountain", MapT, new Vector3(-12, 0, 70));
+		Fountain.AddComponent<MeshRenderer>().sharedMaterial = Skin("cascade");
+		TextureAnimatorCascade Cascade = Fountain.AddComponent<TextureAnimatorCascade>();
+		Cascade.Speed = new Vector2(0.5f, 0);
+		Cascade.frameSkip = 2;
+		GameObject Window = Obj("ShopWindow", MapT, new Vector3(-8, 1.5f, 130));
+		Window.AddComponent<MeshRenderer>().sharedMaterial = Skin("window_glass");
+		Window.AddComponent<TextureFader>().fadeMaterial = Window.GetComponent<MeshRenderer>().sharedMaterial;
+		Obj("StreetLightGlow", MapT, new Vector3(6, 5, 50)).AddComponent<BillboardToPlayer>();
+		GameObject Fireworks = Obj("Fireworks", MapT, new Vector3(0, 30, 300));
+		Fireworks.AddComponent<ResetExplosion>();
+		Obj("Explosion", Fireworks.transform).AddComponent<ParticleSystem>();
 
 		// ---- Prefabs (never woken themselves; clones are) ----
 		GameObject Car = Obj("TrafficCar", Prefabs.transform);
@@ -295,20 +307,13 @@ public class Scene
 		CarRef.Rigidbody = Body(Car, 1200, true);
 		CarRef.ColliderObj = Car;
 		CarRef.HornAudio = Audio(Car, "horn");
+		Car.AddComponent<MeshRenderer>();
 		CarRef.CarHandlerScript = Car.AddComponent<AICarHandler>();
 		Traffic.CarPrefabs.Add(Car);
 
-		GameObject Ped = Obj("Pedestrian", Prefabs.transform);
-		Pedestrian PedScript = Ped.AddComponent<Pedestrian>();
-		PedScript.availableSkins = new List<Material> { Skin("skin_light"), Skin("skin_dark") };
-		PedScript.availableHair = new List<Material> { Skin("hair_brown"), Skin("hair_blond") };
-		PedScript.isFemale = true;
-		GameObject PedModel = Obj("Model", Ped.transform);
-		PedModel.AddComponent<SkinnedMeshRenderer>();
-		PedModel.AddComponent<Animator>();
-		Body(PedModel, 70, true);
-		Box(PedModel, new Vector3(0, 0.9f, 0), new Vector3(0.5f, 1.8f, 0.4f));
-		Peds.pedestrians = new List<Pedestrian> { PedScript };
+		Peds.pedestrians = new List<Pedestrian> { MakePedestrian("Pedestrian", Prefabs.transform, Vector3.zero, true), MakePedestrian("PedestrianMale", Prefabs.transform, Vector3.zero, false) };
+		// A bystander at the left kerb of the main street, past the harbour, idling where a car can hit him.
+		MakePedestrian("Bystander", MapT, new Vector3(-1.8f, 0, 220), false).autoplayIdle = true;
 
 		GameObject Cargo = Obj("CargoBox", Prefabs.transform);
 		Box(Cargo, Vector3.zero, new Vector3(0.8f, 0.8f, 0.8f));
@@ -316,13 +321,17 @@ public class Scene
 		Cargo.AddComponent<MeshRenderer>();
 
 		// ---- Player vehicles, parked on the spawn with their trailers behind (EnterGame hides them) ----
-		Vehicles.Vehicles.Add(MakeVehicle(R, "Taxi", Cargo, 18f));
-		VehicleData Limo = MakeVehicle(R, "Limo", Cargo, 24f);
+		Vehicles.Vehicles.Add(MakeVehicle(R, "Taxi", Cargo, 25f));
+		VehicleData Limo = MakeVehicle(R, "Limo", Cargo, 30f);
 		Limo.unlockAt200Dollars = true;
 		Limo.MilageNeededToUse = 5;
 		Limo.JobsNeededToUse = 3;
 		Limo.WaterCapacity = 0.8f;
 		Vehicles.Vehicles.Add(Limo);
+		GameObject Glow = Obj("TaxiGlow", R);
+		FollowSmooth Follow = Glow.AddComponent<FollowSmooth>();
+		Follow.myBody = Body(Glow, 1, true);
+		Follow.targetBody = Vehicles.Vehicles[0].SelfRigidbody;
 
 		// ---- The walking player with the hose and its water ----
 		GameObject Hose = Obj("Hose", R);
@@ -348,17 +357,53 @@ public class Scene
 		// Menu showroom model.
 		GameObject Showroom = Obj("MenuTaxiModel", R, new Vector3(0, 0, -500));
 		Showroom.AddComponent<MeshRenderer>();
+		Showroom.AddComponent<TestRotate>();
 
 		MakeUI(R, Messages, Popups, Fuel, Showroom);
 
 		// ---- GameManager's inspector ----
 		Game.MainAudioMixer = new AudioMixer();
 		Game.AskControlSelectionFirstLaunch = true;
-		Game.MapObjects.Add(Map);
-		Game.SpawnPositions.Add(Spawn);
+		Game.MapObjects.AddRange(new[] { Map, Map1 });
+		Game.SpawnPositions.AddRange(new[] { Spawn, Spawn1 });
 		Game.Player = Player;
 		Game.Hose = Hose;
 		Game.menuModels = new[] { Showroom };
+	}
+
+	// A looped lane of Count waypoints round a square (Half from Centre), for map MapId.
+	void Lane(Transform Parent, int Id, int MapId, float Half, Vector3 Centre, int Count, bool Reversed)
+	{
+		Transform Lane = Obj("Lane" + Id, Parent).transform;
+		Vector3[] Corners = { new Vector3(-Half, 0, -Half), new Vector3(-Half, 0, Half), new Vector3(Half, 0, Half), new Vector3(Half, 0, -Half) };
+		if (Reversed) Array.Reverse(Corners);
+		for (int i = 0; i < Count; i++)
+		{
+			float T = i * 4f / Count;
+			int Side = (int)T;
+			Vector3 From = Corners[Side], To = Corners[(Side + 1) % 4];
+			GameObject Point = Obj("Waypoint", Lane, Centre + Vector3.Lerp(From, To, T - Side));
+			Point.transform.rotation = Quaternion.LookRotation(To - From);
+			Waypoint W = Point.AddComponent<Waypoint>();
+			W.m_Index = MapId;
+			W.m_Location = Reversed ? Waypoint.WaypointLocation.loc_left : Waypoint.WaypointLocation.loc_right;
+		}
+		Traffic.Lanes.Add(Lane);
+	}
+
+	static Pedestrian MakePedestrian(string Name, Transform Parent, Vector3 Position, bool Female)
+	{
+		GameObject Ped = Obj(Name, Parent, Position);
+		Pedestrian Script = Ped.AddComponent<Pedestrian>();
+		Script.availableSkins = new List<Material> { Skin("skin_light"), Skin("skin_dark") };
+		Script.availableHair = new List<Material> { Skin("hair_brown"), Skin("hair_blond") };
+		Script.isFemale = Female;
+		GameObject Model = Obj("Model", Ped.transform);
+		Model.AddComponent<SkinnedMeshRenderer>();
+		Model.AddComponent<Animator>();
+		Body(Model, 70, true);
+		Box(Model, new Vector3(0, 0.9f, 0), new Vector3(0.5f, 1.8f, 0.4f));
+		return Script;
 	}
 
 	VehicleData MakeVehicle(Transform R, string Name, GameObject Cargo, float TopSpeed)
@@ -467,6 +512,7 @@ public class Scene
 		Btn("Play", Menu, Call(G, "EnterGame"));
 		Btn("Vehicles", Menu, Call(Sc, "SetScreen", ScreenManager.ScreenType.BikeSelect, true));
 		Btn("MapCity", Menu, Call(G, "SetMap", 0));
+		Btn("MapCountry", Menu, Call(G, "SetMap", 1));
 		Btn("MoreGames", Menu, Call(G, "OpenMoreGamesLink"));
 		Btn("Rate", Menu, Call(G, "OpenRateLink"));
 
@@ -502,7 +548,6 @@ public class Scene
 		{
 			Transform Card = Obj("Vehicle" + i, BikeSelect).transform;
 			BikeSelection B = new BikeSelection();
-			B.UnlockMethodLabel = Text("Unlock" + i, Card);
 			B.BottomLabel = Text("Bottom" + i, Card);
 			B.TopSpeedValue = Text("TopSpeed" + i, Card);
 			B.WaterCapacityValue = Text("Capacity" + i, Card);
@@ -513,11 +558,13 @@ public class Scene
 			GameObject CapBar = Widget("CapacityBar" + i, Card);
 			B.WaterCapacityInnerBar = Widget("CapacityFill" + i, CapBar.transform).GetComponent<UISprite>();
 			B.WaterCapacityInnerBar.rightAnchor.target = CapBar.transform;
-			B.LockOverlay = Widget("Locked" + i, Card, false);
+			// A locked card is covered by its overlay (with the unlock label): a tap there starts the Pro purchase.
+			B.LockOverlay = Btn("Locked" + i, Card, new EventDelegate(() => GoogleIABAgent.PurchaseProduct("premium")));
+			B.UnlockMethodLabel = Text("Unlock" + i, B.LockOverlay.transform);
+			B.LockOverlay.SetActive(false);
 			B.BackgroundCar = Obj("CardCar" + i, Card);
 			Cards.BikeOptions.Add(B);
-			int Id = i;
-			Btn("SelectVehicle" + i, Card, new EventDelegate(() => { if (V.CanUseVehicle(Id)) V.ActiveVehicleId = Id; }), Call(Sc, "SetScreen", ScreenManager.ScreenType.Menu, true));
+			Btn("SelectVehicle" + i, B.BackgroundCar.transform, Call(V, "SelectVehicle", i), Call(Sc, "SetScreen", ScreenManager.ScreenType.Menu, true));
 		}
 		Btn("BikeSelectBack", BikeSelect, Call(Sc, "SetScreen", ScreenManager.ScreenType.Menu, true));
 
@@ -536,7 +583,7 @@ public class Scene
 		TipUI.additionValue = Text("TipChange", Tip.transform);
 		G.tipContainer = Tip;
 
-		F.MissionTimeContainer = Obj("MissionTime", Ingame);
+		F.MissionTimeContainer = Widget("MissionTime", Ingame);
 		F.MissionTimeRemainingLabel = Text("MissionTimeLeft", F.MissionTimeContainer.transform);
 		F.MissionTimeRemainingInner = Widget("MissionTimeBar", F.MissionTimeContainer.transform).GetComponent<UISprite>();
 		F.MissionTimeRemainingInner.rightAnchor.target = F.MissionTimeContainer.transform;
@@ -639,6 +686,10 @@ public class Scene
 		GameObject Message = Obj("Message", U);
 		Messages.MessageContainer = Message;
 		Messages.MessageLabel = Text("MessageText", Message.transform);
+		TweenColor FadeIn = Messages.MessageLabel.gameObject.AddComponent<TweenColor>();
+		FadeIn.from = new Color(1f, 1f, 1f, 0f);
+		FadeIn.duration = 0.3f;
+		Messages.MessageLabel.gameObject.AddComponent<TweenOnEnable>();
 		Message.SetActive(false);
 		Cameras.UnderwaterUIOverlay = Widget("UnderwaterOverlay", U, false);
 		GameObject Fader = Obj("Fader", U);

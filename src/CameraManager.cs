@@ -212,7 +212,7 @@ public class CameraManager : MonoBehaviour {
 						// Angles 0, 2 and 3 share the fixed-step path. The small Y offset moves
 						// the measured position so LastPosition tracks slightly above the target.
 						if(VehicleManager.Instance.GetActiveVehicle() != null)
-							UpdateIngameCam(MainCamera.transform, ActiveFollowTarget, new Vector3(0f, 0.01f, 0f), 1f, true, false);
+							UpdateIngameCam(MainCamera.transform, ActiveFollowTarget, new Vector3(0f, 0.01f, 0f), 1f, true, true);
 					break;
 
 					case 1: //FP, follow the vehicle's first person point

@@ -84,8 +84,7 @@ public class StuntManager : MonoBehaviour {
             }
             if (tipsEnabled)
             {
-                // The label shows -$1, but HitPedestrian subtracts 4.
-                TipUpdate.setAdditionValue(r("-$1"));
+                TipUpdate.setAdditionValue(r("-$4"));
             }
         }
         else if (hitAnotherCarTime > 0.0f)
@@ -101,7 +100,7 @@ public class StuntManager : MonoBehaviour {
             }
             if (tipsEnabled)
             {
-                TipUpdate.setAdditionValue(r("-$1"));
+                TipUpdate.setAdditionValue(r("-$2"));
             }
         }
         else if (hitBuildingTime > 0.0f)

@@ -260,9 +260,19 @@ public class VehicleManager : MonoBehaviour
 		return !Vehicles[Id].ProNeededToUse || SaveDataManager.Instance.PlayerAnalytics.HasPurchasedAnything || GameManager.Instance.IsPremiumBuild;
 	}
 
+	/// <summary>Pro (a purchase or a premium build) unlocks every vehicle; else all four rules must be met.</summary>
 	public bool CanUseVehicle(int Id)
 	{
+		if (SaveDataManager.Instance.PlayerAnalytics.HasPurchasedAnything || GameManager.Instance.IsPremiumBuild)
+			return true;
 		return HasEnoughCash(Id) && HasEnoughMiles(Id) && HasEnoughJobs(Id) && HasNeededProStatus(Id);
+	}
+
+	/// <summary>A tap on a vehicle card: that vehicle becomes the active one if it can be used.</summary>
+	public void SelectVehicle(int Id)
+	{
+		if (CanUseVehicle(Id))
+			ActiveVehicleId = Id;
 	}
 
 	void Update()

@@ -234,6 +234,21 @@ public class DrivingTests : GameTest
 		Assert.Equal(40, Game.Cameras.positions.Count);
 	}
 
+	// The chase camera swings round behind the car after a turn.
+	[Fact]
+	public void ChaseCameraEndsBehindTheCarAfterATurn()
+	{
+		EnterGame();
+		Input.SetKey(KeyCode.W, true);
+		Input.SetKey(KeyCode.D, true);
+		Seconds(1.5f);
+		Input.SetKey(KeyCode.D, false);
+		Seconds(5f);
+		Vector3 Heading = Car.Container.transform.forward, Look = CarPos - Cam.position;
+		Heading.y = Look.y = 0f;
+		Assert.True(Vector3.Dot(Heading.normalized, Look.normalized) > 0.97f, "car heads " + Heading + ", camera looks " + Look);
+	}
+
 	// Mend (d): a sideways drag orbits the driving camera around the car.
 	[Fact]
 	public void SidewaysDragOrbitsTheDrivingCamera()

@@ -60,7 +60,7 @@ public class TaxiJobTests : GameTest
 	public void JobPaysTheTipAndSavesTheCompletedJob()
 	{
 		Assert.InRange(FirstPrompt(), 9.9f, 10.2f);
-		Assert.Matches(@"^Take \[FFAA11\](Mrs|Miss|Ms|Dr) [A-Z]\w+\[-\] from \[FFAA11\][A-Z][\w ]+\[-\] to \[FFAA11\][A-Z][\w ]+\[-\]\?$", Text("MissionPromptText"));
+		Assert.Matches(@"^Take \[FFAA11\](Mr|Mrs|Miss|Ms|Dr) [A-Z]\w+\[-\] from \[FFAA11\][A-Z][\w ]+\[-\] to \[FFAA11\][A-Z][\w ]+\[-\]\?$", Text("MissionPromptText"));
 		Assert.True(Game.Label("TutorialTouch0").gameObject.activeSelf);
 
 		Click("Accept");
@@ -166,7 +166,6 @@ public class TaxiJobTests : GameTest
 
 		// Above 80 km/h for half a second, then stopped: the bonus is paid a second later.
 		MoveTaxi(new Vector3(60, 0, 0));
-		Taxi.Container.GetComponent<EVP.VehicleController>().maxSpeedForward = 30f;
 		Taxi.SelfRigidbody.velocity = Taxi.TrailerControl.GetComponent<Rigidbody>().velocity = Taxi.Container.transform.forward * 25f;
 		Frames(30);
 		Assert.Equal("High Speed", Text("TipReason"));
@@ -191,7 +190,7 @@ public class TaxiJobTests : GameTest
 		MoveTaxi(GameObject.Find("TrafficCar(Clone)").transform.position);
 		Frames(1);
 		Assert.Equal("Crash", Text("TipReason"));
-		Assert.Equal("[FF4444]-$1[-]", Text("TipChange"));
+		Assert.Equal("[FF4444]-$2[-]", Text("TipChange"));
 		Assert.Equal(Tip - 4f, M.currentTipValue, 3);
 
 		// Into a pedestrian: costs 4, but the tip stops at zero and shows red.
@@ -203,6 +202,7 @@ public class TaxiJobTests : GameTest
 		MoveTaxi(new Vector3(60, 0, 101));
 		Frames(1);
 		Assert.Equal("Pedestrian", Text("TipReason"));
+		Assert.Equal("[FF4444]-$4[-]", Text("TipChange"));
 		Assert.Equal(0f, M.currentTipValue);
 		Assert.Equal("[FF4444]$0.00[-]", Text("TipValue"));
 	}

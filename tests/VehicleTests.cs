@@ -25,8 +25,8 @@ public class VehicleTests : GameTest
 	{
 		StartWithMiles(2.5f, 1.25f);
 		Click("Vehicles");
-		Assert.Equal("18 MPH", Text("TopSpeed0"));
-		Assert.Equal("24 MPH", Text("TopSpeed1"));
+		Assert.Equal("25 MPH", Text("TopSpeed0"));
+		Assert.Equal("30 MPH", Text("TopSpeed1"));
 		Assert.Equal("758BHP", Text("Capacity0"));
 		Assert.Equal("606BHP", Text("Capacity1"));
 		Assert.Equal("1.25 mi", Text("Mileage0"));
@@ -36,8 +36,36 @@ public class VehicleTests : GameTest
 		Assert.Contains("EARN[33FF33] $300", Text("Unlock1"));
 		Assert.True(Game.Button("Locked1").activeSelf);
 		Assert.False(Game.Button("Locked0").activeSelf);
-		Click("SelectVehicle1");
+		Assert.False(Game.Button("SelectVehicle1").activeInHierarchy);
+		Game.Vehicles.SelectVehicle(1);
 		Assert.Equal(0, Game.Vehicles.ActiveVehicleId);
+	}
+
+	// Job 9 and 12: a tap on a locked card starts the Pro purchase, which the billing stand-in fails unpaid.
+	[Fact]
+	public void TapOnALockedCardGivesPurchaseFailed()
+	{
+		Click("Vehicles");
+		Click("Locked1");
+		Assert.Equal("Purchase Failed!", Text("PopupTitle"));
+		Assert.Contains(Log, L => L.Contains("Error (not charged)"));
+		Assert.False(Game.Saves.PlayerAnalytics.HasPurchasedAnything);
+		Assert.False(Game.Vehicles.CanUseVehicle(1));
+	}
+
+	// Job 9: Pro unlocks every vehicle; a tap on its card chooses it, and it is the one driven.
+	[Fact]
+	public void ProMakesTheLimoUsable()
+	{
+		PlayerPrefs.SetInt("Analytics_HasPurchasedAnything", 1);
+		Restart();
+		Click("Vehicles");
+		Assert.False(Game.Button("Locked1").activeSelf);
+		Click("SelectVehicle1");
+		Assert.Equal(1, Game.Vehicles.ActiveVehicleId);
+		EnterGame();
+		Assert.True(Limo.Container.activeSelf);
+		Assert.False(Game.Vehicles.Vehicles[0].Container.activeSelf);
 	}
 
 	// Rule: the unlock label names the first unmet rule: cash, miles, jobs, pro; the overlay goes when all are met.
@@ -104,7 +132,7 @@ public class VehicleTests : GameTest
 		Assert.True(T.IsTrailerBroken);
 		Assert.Equal(new[] { 400f, 2f, 5f }, new[] { Body.mass, Body.drag, Body.angularDrag });
 		Assert.Equal(LayerMask.NameToLayer("AIVehicles"), T.gameObject.layer);
-		Assert.Equal(18f / 2.8f, Drive.maxSpeedForward, 3);
+		Assert.Equal(25f / 2.8f, Drive.maxSpeedForward, 3);
 		Assert.Equal(6000f / 1.4f, Drive.maxDriveForce, 1);
 		Assert.True(T.TrailerSnapSound.isPlaying);
 		Assert.True(Game.Button("RepairTrailer").activeInHierarchy);
@@ -114,7 +142,7 @@ public class VehicleTests : GameTest
 		Assert.False(T.IsTrailerBroken);
 		Assert.Equal(new[] { 600f, 0f }, new[] { Body.mass, Body.drag });
 		Assert.Equal(LayerMask.NameToLayer("Bike"), T.gameObject.layer);
-		Assert.Equal(18f, Drive.maxSpeedForward);
+		Assert.Equal(25f, Drive.maxSpeedForward);
 		Assert.Equal(6000f, Drive.maxDriveForce);
 		Assert.True(T.TrailerRepairSound.isPlaying);
 		Assert.False(Game.Button("RepairTrailer").activeInHierarchy);

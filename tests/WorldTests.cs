@@ -136,17 +136,19 @@ public class WorldTests : GameTest
 	public void PassengerGetsANameLooksAnimationsAndRagdoll()
 	{
 		FireMissionManager M = Game.Missions;
+		bool[] Seen = new bool[2];
 		for (int i = 0; i < 40; i++)
 		{
-			bool Female = i < 20;
-			PedGenerator.Instance.pedestrians[0].isFemale = Female;
 			M.RandomizePedestrian();
+			bool Female = M.basePedestrian.isFemale;
+			Seen[Female ? 1 : 0] = true;
 			Assert.Matches(Female ? "^(Mrs|Miss|Ms|Dr) [A-Z][a-z]+$" : "^(Mr|Dr) [A-Z][a-z]+$", M.pedName);
 			Material[] Looks = M.basePedestrian.myRenderer.materials;
 			Assert.Contains(Looks[0].name, new[] { "skin_light", "skin_dark" });
 			Assert.Contains(Looks[1].name, new[] { "hair_brown", "hair_blond" });
 		}
 
+		Assert.Equal(new[] { true, true }, Seen);
 		Pedestrian P = M.basePedestrian;
 		P.Idle();
 		Assert.Contains(P.myAnimator.CurrentState, new[] { "idle1", "idle2" });
@@ -266,61 +268,53 @@ public class WorldTests : GameTest
 		return W;
 	}
 
+	// Job 19: the scene's effects: road and fountain scroll, the window fades and the light faces the car, rain and glow follow, the showroom turns, fireworks every 2 s, the message tweens in.
 	[Fact]
 	public void EffectsFollowTimeAndTheVehicle()
 	{
-		Vector3 Car = Game.Vehicles.GetActiveVehicle().Container.transform.position;
-		Material Road = new Material(Shader.Find("Standard")), Glass = new Material(Shader.Find("Standard")), Falls = new Material(Shader.Find("Standard"));
-		GameObject Scroll = Make("Scroll", Vector3.zero, typeof(TextureScrollerRoads));
-		Scroll.GetComponent<TextureScrollerRoads>().targMaterial = Road;
-		Scroll.GetComponent<TextureScrollerRoads>().yCoeff = 0.5f;
-		GameObject Cascade = Make("Cascade", Vector3.zero, typeof(MeshRenderer), typeof(TextureAnimatorCascade));
-		Cascade.GetComponent<MeshRenderer>().sharedMaterial = Falls;
-		Cascade.GetComponent<TextureAnimatorCascade>().Speed = new Vector2(18f, 0);
-		Cascade.GetComponent<TextureAnimatorCascade>().frameSkip = 3;
-		GameObject Fader = Make("Fader", Car + new Vector3(30, 50, 0), typeof(TextureFader));
-		Fader.GetComponent<TextureFader>().fadeMaterial = Glass;
-		GameObject SignX = Make("SignX", Car - new Vector3(10, 0, 0), typeof(BillboardToPlayer));
-		GameObject SignZ = Make("SignZ", Car - new Vector3(0, 0, 10), typeof(BillboardToPlayer));
-		GameObject Target = Make("Target", new Vector3(1, 2, 3));
-		Target.transform.rotation = Quaternion.Euler(0, 90, 0);
-		GameObject Follower = Make("Follower", Vector3.zero, typeof(FollowTransform));
-		Follower.GetComponent<FollowTransform>().FollowObject = Target.transform;
-		Follower.GetComponent<FollowTransform>().Offset = Vector3.up;
-		GameObject Spinner = Make("Spinner", Vector3.zero, typeof(TestRotate));
-		GameObject Boom = Make("Explosion", Vector3.zero, typeof(ParticleSystem));
-		GameObject Timer = Make("ExplosionTimer", Vector3.zero, typeof(ResetExplosion));
-		GameObject Tween = Make("Tween", Vector3.zero, typeof(UISprite), typeof(TweenColor), typeof(TweenOnEnable));
-		foreach (GameObject O in new[] { Scroll, Cascade, Fader, SignX, SignZ, Target, Follower, Spinner, Boom, Timer, Tween })
-			O.SetActive(true);
+		Transform Car = Game.Vehicles.GetActiveVehicle().Container.transform;
+		GameObject Window = GameObject.Find("ShopWindow"), Light = GameObject.Find("StreetLightGlow"), Boom = GameObject.Find("Explosion");
+		TextureAnimatorCascade Cascade = GameObject.Find("Fountain").GetComponent<TextureAnimatorCascade>();
+		Cascade.Speed = new Vector2(18f, 0);
+		Cascade.frameSkip = 3;
+		Window.transform.position = Car.position + new Vector3(30, 50, 0);
+		Light.transform.position = Car.position - new Vector3(10, 0, 0);
 		Boom.GetComponent<ParticleSystem>().Stop();
 		Frames(1);
 
-		Assert.Equal(0.5f, Glass.color.a, 3);
-		Assert.Equal(270f, SignX.transform.eulerAngles.y, 1);
-		Assert.Equal(180f, SignZ.transform.eulerAngles.y, 1);
-		Assert.True((Follower.transform.position - new Vector3(1, 3, 2)).magnitude < 0.001f);
-		// The cascade moves on every third frame only (frame 1 was the first).
+		Assert.Equal(0.5f, Window.GetComponent<TextureFader>().fadeMaterial.color.a, 3);
+		Assert.Equal(270f, Light.transform.eulerAngles.y, 1);
+		Transform Rain = GameObject.Find("Rain").transform;
+		Assert.True((Rain.position - (Cam.position + Vector3.up * 10f + Cam.right)).magnitude < 0.001f);
+		Assert.Equal(Car.position, GameObject.Find("TaxiGlow").transform.position);
+		Light.transform.position = Car.position - new Vector3(0, 0, 10);
+		// The cascade moves on every third frame only (the scene's first frame was the first).
 		Material Own = Cascade.GetComponent<Renderer>().material;
-		Frames(1);
 		Assert.Equal(0f, Own.mainTextureOffset.y);
 		Frames(1);
 		Assert.Equal(0.3f, Own.mainTextureOffset.y, 4);
+		Assert.Equal(180f, Light.transform.eulerAngles.y, 1);
 		Frames(6);
 		Assert.Equal(0.9f, Own.mainTextureOffset.y, 4);
 		// Past 1 it wraps to 0.
 		Frames(3);
 		Assert.Equal(0f, Own.mainTextureOffset.y);
 
+		Material Road = GameObject.Find("Road").GetComponent<TextureScrollerRoads>().targMaterial;
+		Transform Showroom = GameObject.Find("MenuTaxiModel").transform;
+		float RoadBefore = Road.mainTextureOffset.y, TurnBefore = Showroom.localEulerAngles.y;
+		GameObject Message = Game.Label("MessageText").gameObject;
+		Message.transform.parent.gameObject.SetActive(true);
+		Assert.Equal(0f, Message.GetComponent<TweenColor>().tweenFactor);
 		Seconds(0.8f);
 		Assert.False(Boom.GetComponent<ParticleSystem>().isPlaying);
-		Assert.Equal(0.5f, Road.mainTextureOffset.y, 1);
-		Assert.Equal(12f, Spinner.transform.localEulerAngles.y, 1);
-		Assert.InRange(Tween.GetComponent<TweenColor>().tweenFactor, 0.9f, 1f);
-		Tween.SetActive(false);
-		Tween.SetActive(true);
-		Assert.Equal(0f, Tween.GetComponent<TweenColor>().tweenFactor);
-		Assert.True(Tween.GetComponent<TweenColor>().enabled);
+		Assert.Equal(8f, Road.mainTextureOffset.y - RoadBefore, 1);
+		Assert.Equal(9.6f, Showroom.localEulerAngles.y - TurnBefore, 1);
+		Assert.Equal(1f, Message.GetComponent<TweenColor>().tweenFactor);
+		Message.SetActive(false);
+		Message.SetActive(true);
+		Assert.Equal(0f, Message.GetComponent<TweenColor>().tweenFactor);
+		Assert.True(Message.GetComponent<TweenColor>().enabled);
 
 		Seconds(1.05f);
 		Assert.True(Boom.GetComponent<ParticleSystem>().isPlaying);
@@ -352,44 +346,28 @@ public class WorldTests : GameTest
 		Assert.False(Sprite.gameObject.activeSelf);
 	}
 
+	// Job 21: choosing map 1 moves the vehicle's spawn and the traffic to it; the city button brings them back.
 	[Fact]
 	public void MapSelectMovesMapAndTrafficAndLinksAreLogged()
 	{
-		// A second map with its spawn and one traffic lane (waypoints of map 1).
-		GameObject Map1 = new GameObject("Map1");
-		Map1.transform.SetParent(Game.Root.transform, false);
-		Game.Game.MapObjects.Add(Map1);
-		Transform Spawn = new GameObject("Spawn1").transform;
-		Spawn.SetParent(Map1.transform, false);
-		Spawn.position = new Vector3(500, 0, 0);
-		Game.Game.SpawnPositions.Add(Spawn);
-		Transform Lane = new GameObject("Lane1").transform;
-		Lane.SetParent(Map1.transform, false);
-		for (int i = 0; i < 10; i++)
-		{
-			Waypoint W = new GameObject("Waypoint").AddComponent<Waypoint>();
-			W.m_Index = 1;
-			W.transform.SetParent(Lane, false);
-			W.transform.position = new Vector3(520, 0, 20 * i);
-		}
-		Game.Traffic.Lanes.Add(Lane);
-		Map1.SetActive(false);
-
-		Game.Game.SetMap(1);
-		Assert.False(Game.Game.MapObjects[0].activeSelf);
+		GameObject Map0 = Game.Game.MapObjects[0], Map1 = Game.Game.MapObjects[1];
+		Click("MapCountry");
+		Assert.False(Map0.activeSelf);
 		Assert.True(Map1.activeSelf);
-		Assert.Equal(1, Game.Traffic.ActiveMap);
 		EnterGame();
-		Assert.InRange(Game.Traffic.TotalAIVehicles, 1, 10);
-		Assert.Equal(520f, GameObject.Find("TrafficCar(Clone)").transform.position.x, 1);
-		Assert.Equal(500f, Game.Vehicles.GetActiveVehicle().Container.transform.position.x, 1);
+		Assert.InRange(Game.Traffic.TotalAIVehicles, 1, 40);
+		Assert.InRange(GameObject.Find("TrafficCar(Clone)").transform.position.x, 1890f, 2110f);
+		Assert.Equal(2000f, Game.Vehicles.GetActiveVehicle().Container.transform.position.x, 1);
 
 		Click("Pause");
 		Click("QuitToMenu");
 		Click("MapCity");
-		Assert.True(Game.Game.MapObjects[0].activeSelf);
+		Assert.True(Map0.activeSelf);
 		Assert.False(Map1.activeSelf);
-		Assert.Equal(0, Game.Traffic.ActiveMap);
+		EnterGame();
+		Assert.Equal(120, Game.Traffic.TotalAIVehicles);
+		Assert.InRange(GameObject.Find("TrafficCar(Clone)").transform.position.x, -160f, 160f);
+		Assert.Equal(0f, Game.Vehicles.GetActiveVehicle().Container.transform.position.x, 1);
 
 		Click("MoreGames");
 		Click("Rate");

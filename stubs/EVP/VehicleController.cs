@@ -1,4 +1,4 @@
-// Stand-in for the EVP vehicle physics plugin: VehicleController, plain kinematics that move its Rigidbody from the driving inputs.
+// Stand-in for the EVP vehicle physics plugin: VehicleController, plain kinematics that move its Rigidbody from the driving inputs, with rolling resistance.
 using UnityEngine;
 
 namespace EVP
@@ -22,6 +22,9 @@ namespace EVP
 
 		// Metres per second along the vehicle's forward direction.
 		public float speed { get; private set; }
+
+		// Metres per second lost each second while coasting.
+		const float RollingDeceleration = 3f;
 
 		Rigidbody m_Rigidbody;
 
@@ -69,6 +72,12 @@ namespace EVP
 			else if (Throttle < 0 && Speed > -maxSpeedReverse)
 			{
 				Speed = Mathf.Max(Speed + Accel, -maxSpeedReverse);
+			}
+			else if (Throttle == 0)
+			{
+				// Rolling resistance: with no throttle the car slows to a stop.
+				float Rolling = RollingDeceleration * Dt;
+				Speed = Speed > 0 ? Mathf.Max(Speed - Rolling, 0f) : Mathf.Min(Speed + Rolling, 0f);
 			}
 			Speed = Mathf.Clamp(Speed, -maxSpeedReverse, maxSpeedForward);
 
