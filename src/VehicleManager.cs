@@ -255,17 +255,21 @@ public class VehicleManager : MonoBehaviour
 		return Mathf.Max(0, Vehicles[Id].JobsNeededToUse - SaveDataManager.Instance.PlayerAnalytics.TotalJobsCompleted);
 	}
 
-	public bool HasNeededProStatus(int Id)
+	// Pro: a purchase or a premium build.
+	bool IsPro
 	{
-		return !Vehicles[Id].ProNeededToUse || SaveDataManager.Instance.PlayerAnalytics.HasPurchasedAnything || GameManager.Instance.IsPremiumBuild;
+		get { return SaveDataManager.Instance.PlayerAnalytics.HasPurchasedAnything || GameManager.Instance.IsPremiumBuild; }
 	}
 
-	/// <summary>Pro (a purchase or a premium build) unlocks every vehicle; else all four rules must be met.</summary>
+	public bool HasNeededProStatus(int Id)
+	{
+		return !Vehicles[Id].ProNeededToUse || IsPro;
+	}
+
+	/// <summary>Pro unlocks every vehicle; else all four rules must be met.</summary>
 	public bool CanUseVehicle(int Id)
 	{
-		if (SaveDataManager.Instance.PlayerAnalytics.HasPurchasedAnything || GameManager.Instance.IsPremiumBuild)
-			return true;
-		return HasEnoughCash(Id) && HasEnoughMiles(Id) && HasEnoughJobs(Id) && HasNeededProStatus(Id);
+		return IsPro || (HasEnoughCash(Id) && HasEnoughMiles(Id) && HasEnoughJobs(Id) && HasNeededProStatus(Id));
 	}
 
 	/// <summary>A tap on a vehicle card: that vehicle becomes the active one if it can be used.</summary>

@@ -73,15 +73,10 @@ namespace EVP
 			{
 				Speed = Mathf.Max(Speed + Accel, -maxSpeedReverse);
 			}
-			else if (Throttle == 0)
-			{
-				// Rolling resistance: with no throttle the car slows to a stop.
-				float Rolling = RollingDeceleration * Dt;
-				Speed = Speed > 0 ? Mathf.Max(Speed - Rolling, 0f) : Mathf.Min(Speed + Rolling, 0f);
-			}
 			Speed = Mathf.Clamp(Speed, -maxSpeedReverse, maxSpeedForward);
 
-			float Brake = Mathf.Clamp01(Mathf.Max(brakeInput, handbrakeInput)) * maxBrakeForce / Mass * Dt;
+			// Brakes, and rolling resistance when there is no throttle, slow the car towards a stop.
+			float Brake = (Mathf.Clamp01(Mathf.Max(brakeInput, handbrakeInput)) * maxBrakeForce / Mass + (Throttle == 0 ? RollingDeceleration : 0f)) * Dt;
 			Speed = Speed > 0 ? Mathf.Max(Speed - Brake, 0f) : Mathf.Min(Speed + Brake, 0f);
 
 			// Wheels hold the car sideways: the velocity follows the heading, vertical motion is kept.
