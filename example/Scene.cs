@@ -548,7 +548,9 @@ public class Scene
 		{
 			Transform Card = Obj("Vehicle" + i, BikeSelect).transform;
 			BikeSelection B = new BikeSelection();
-			B.BottomLabel = Text("Bottom" + i, Card);
+			B.BackgroundCar = Obj("CardCar" + i, Card);
+			// The bottom label and the select button sit on the card's car, which shows only while the card can be driven.
+			B.BottomLabel = Text("Bottom" + i, B.BackgroundCar.transform);
 			B.TopSpeedValue = Text("TopSpeed" + i, Card);
 			B.WaterCapacityValue = Text("Capacity" + i, Card);
 			B.MileageValue = Text("Mileage" + i, Card);
@@ -559,10 +561,9 @@ public class Scene
 			B.WaterCapacityInnerBar = Widget("CapacityFill" + i, CapBar.transform).GetComponent<UISprite>();
 			B.WaterCapacityInnerBar.rightAnchor.target = CapBar.transform;
 			// A locked card is covered by its overlay (with the unlock label): a tap there starts the Pro purchase.
-			B.LockOverlay = Btn("Locked" + i, Card, new EventDelegate(() => GoogleIABAgent.PurchaseProduct("premium")));
+			B.LockOverlay = Btn("Locked" + i, Card, Call(G, "PurchasePro"));
 			B.UnlockMethodLabel = Text("Unlock" + i, B.LockOverlay.transform);
 			B.LockOverlay.SetActive(false);
-			B.BackgroundCar = Obj("CardCar" + i, Card);
 			Cards.BikeOptions.Add(B);
 			Btn("SelectVehicle" + i, B.BackgroundCar.transform, Call(V, "SelectVehicle", i), Call(Sc, "SetScreen", ScreenManager.ScreenType.Menu, true));
 		}

@@ -199,6 +199,12 @@ public class GameManager : MonoBehaviour
         GoogleIABAgent.OnPurchaseCancelled -= OnPurchaseCancelled;
     }
 
+    // Starts the Pro purchase on billing; its result comes back through the handlers below.
+    public void PurchasePro()
+    {
+        GoogleIABAgent.PurchaseProduct("premium");
+    }
+
     public void OnPurchaseCompleted(GoogleIABReceipt Receipt)
     {
         IABInventory PurchasedItem = IAB_Manager.Instance.GetItem(Receipt.sku);

@@ -41,11 +41,14 @@ public class VehicleTests : GameTest
 		Assert.Equal(0, Game.Vehicles.ActiveVehicleId);
 	}
 
-	// Job 9 and 12: a tap on a locked card starts the Pro purchase, which the billing stand-in fails unpaid.
+	// Job 9 and 12: only a usable card says it can be driven; a tap on a locked card starts the Pro purchase, which the billing stand-in fails unpaid.
 	[Fact]
 	public void TapOnALockedCardGivesPurchaseFailed()
 	{
 		Click("Vehicles");
+		Assert.Equal("Unlocked! Tap to drive!", Text("Bottom0"));
+		Assert.True(Game.Label("Bottom0").gameObject.activeInHierarchy);
+		Assert.False(Game.Label("Bottom1").gameObject.activeInHierarchy);
 		Click("Locked1");
 		Assert.Equal("Purchase Failed!", Text("PopupTitle"));
 		Assert.Contains(Log, L => L.Contains("Error (not charged)"));

@@ -1,4 +1,4 @@
-// Stand-in for the EVP vehicle physics plugin: VehicleController, plain kinematics that move its Rigidbody from the driving inputs, with rolling resistance.
+// Stand-in for the EVP vehicle physics plugin: VehicleController, plain kinematics that move its Rigidbody from the driving inputs, with rolling resistance and a turn that the tyres' grip holds to about 1 g sideways.
 using UnityEngine;
 
 namespace EVP
@@ -83,9 +83,10 @@ namespace EVP
 			m_Rigidbody.velocity = Forward * Speed + Vector3.up * Velocity.y;
 			speed = Speed;
 
-			// Turn rate of a car with this wheelbase and front wheel angle.
+			// Turn rate of a car with this wheelbase and front wheel angle, held by the tyres' grip to g / speed (about 1 g sideways).
 			float SteerAngle = Mathf.Clamp(steerInput, -1f, 1f) * maxSteerAngle;
-			float YawDegrees = Speed * (float)System.Math.Tan(SteerAngle / Mathf.Rad2Deg) / wheelBase * Mathf.Rad2Deg * Dt;
+			float MaxYawRate = -Physics.gravity.y / Mathf.Max(Mathf.Abs(Speed), 0.01f);
+			float YawDegrees = Mathf.Clamp(Speed * (float)System.Math.Tan(SteerAngle / Mathf.Rad2Deg) / wheelBase, -MaxYawRate, MaxYawRate) * Mathf.Rad2Deg * Dt;
 			transform.rotation = Quaternion.Euler(0, YawDegrees, 0) * transform.rotation;
 
 			int Mask = ~(1 << gameObject.layer);
