@@ -288,7 +288,7 @@ public class Scene
 		GameObject Fountain = Obj("Fountain", MapT, new Vector3(-12, 0, 70));
 		Fountain.AddComponent<MeshRenderer>().sharedMaterial = Skin("cascade");
 		TextureAnimatorCascade Cascade = Fountain.AddComponent<TextureAnimatorCascade>();
-		Cascade.Speed = new Vector2(0.5f, 0);
+		Cascade.Speed = new Vector2(0, 0.5f);
 		Cascade.frameSkip = 2;
 		GameObject Window = Obj("ShopWindow", MapT, new Vector3(-8, 1.5f, 130));
 		Window.AddComponent<MeshRenderer>().sharedMaterial = Skin("window_glass");

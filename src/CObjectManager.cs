@@ -129,10 +129,9 @@ public class CObjectManager : MonoBehaviour {
         //(a) Every frame - but only if they're not about to be immediately disabled :(
         for (int i = 0; i < a.Count; ++i)
 		{
-			// After RemoveAt, continue also moves past the element that shifted into slot i, so
-			// that one is skipped this frame.
+			// After RemoveAt the element that shifted into slot i is visited next.
 			if (a[i] == null) {
-				a.RemoveAt(i);
+				a.RemoveAt(i--);
 				continue;
 			}
 			bool actualEnableState = a[i].CalculateStateChange(inState); 
@@ -164,7 +163,7 @@ public class CObjectManager : MonoBehaviour {
 			for (int i = 0; i < b.Count; ++i)
 			{
 				if (b[i] == null) {
-					b.RemoveAt(i);
+					b.RemoveAt(i--);
 					continue;
 				}
 				bool state = b[i].CalculateStateChange(inState, true);            
@@ -179,12 +178,12 @@ public class CObjectManager : MonoBehaviour {
 	{
 		Camera _mainCam = CameraManager.Instance.MainCamera;
 
-		if (calculatevisibility)
+		if (calculatevisibility && _mainCam)
 		{
 			lastPlayerX = _mainCam.transform.position.x;
 			lastPlayerZ = _mainCam.transform.position.z;
             lastPlayerPosition = _mainCam.transform.position;
-		} else
+		} else if (!calculatevisibility)
 		{
 			// With visibility off, nothing counts as recently active.
 			CObject.ResetRecentlyActiveDynamicObjects();

@@ -72,7 +72,7 @@ public class FenceCollider : CObject
 	/// Returns the first Rigidbody in the parent chain that is not this fence's own body.
 	/// </summary>
 	public Rigidbody findRigidParent(Transform t) {
-		if (t.GetComponent<Rigidbody>() != _myBody)
+		if (t.GetComponent<Rigidbody>() != null && t.GetComponent<Rigidbody>() != _myBody)
 			return t.GetComponent<Rigidbody>();
 		else if (t.parent != null)
 			return findRigidParent(t.parent);

@@ -515,12 +515,12 @@ public class FireMissionManager : MonoBehaviour {
 
         int lastMission = LastPromptedMissionId;
 
-        // With two or more groups the new pick must differ from both the last played and the last
-        // prompted mission. With exactly two groups that can leave only one choice.
+        // With three or more groups the new pick must differ from both the last played and the last
+        // prompted mission; with exactly two, only from the last played one.
         if (FireGroups.Count == 1) {
             LastPromptedMissionId = 0;
         } else {
-            while (LastPlayedMissionId == LastPromptedMissionId || LastPromptedMissionId == lastMission) {
+            while (LastPlayedMissionId == LastPromptedMissionId || (LastPromptedMissionId == lastMission && FireGroups.Count > 2)) {
                 LastPromptedMissionId = UnityEngine.Random.Range(0,FireGroups.Count);
             }
         }
@@ -530,10 +530,10 @@ public class FireMissionManager : MonoBehaviour {
         if (FireGroups.Count == 1) {
             LastPromptedDropId = 0;
         } else {
-            // The drop-off must differ from the pickup, from the last drop-offs, and lie at least
-            // 5 m from the pickup. The search stops after 200 tries, and in the editor Debug.Break
-            // pauses play.
-            while (LastPlayedDropId == LastPromptedDropId || LastPromptedDropId == lastDrop || LastPromptedDropId == LastPromptedMissionId ||
+            // The drop-off must differ from the pickup, from the last drop-offs (with two groups, only
+            // the last played one), and lie at least 5 m from the pickup. The search stops after 200
+            // tries, and in the editor Debug.Break pauses play.
+            while (LastPlayedDropId == LastPromptedDropId || (LastPromptedDropId == lastDrop && FireGroups.Count > 2) || LastPromptedDropId == LastPromptedMissionId ||
                   (LastPromptedDropId != -1 && Vector3.Distance(FireGroups[LastPromptedMissionId].MedianPosition,FireGroups[LastPromptedDropId].MedianPosition) < 5.0f)) {
                 LastPromptedDropId = UnityEngine.Random.Range(0,FireGroups.Count);
                 safetyIter++;

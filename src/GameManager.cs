@@ -701,11 +701,14 @@ public class GameManager : MonoBehaviour
             Vector3 CarLinearVelocity = Vehicle.CarScript.SelfRigidbody.velocity;
             Vector3 CarAngularVelocity = Vehicle.CarScript.SelfRigidbody.angularVelocity;
 
-            Vector3 TrailerLinearVelocity = Vehicle.TrailerControl.SelfRigidbody.velocity;
-            Vector3 TrailerAngularVelocity = Vehicle.TrailerControl.SelfRigidbody.angularVelocity;
+            // A vehicle without a trailer moves alone.
+            bool HasTrailer = Vehicle.TrailerControl != null;
+            Vector3 TrailerLinearVelocity = HasTrailer ? Vehicle.TrailerControl.SelfRigidbody.velocity : Vector3.zero;
+            Vector3 TrailerAngularVelocity = HasTrailer ? Vehicle.TrailerControl.SelfRigidbody.angularVelocity : Vector3.zero;
 
             Vehicle.CarScript.SelfRigidbody.isKinematic = true;
-            Vehicle.TrailerControl.SelfRigidbody.isKinematic = true;
+            if (HasTrailer)
+                Vehicle.TrailerControl.SelfRigidbody.isKinematic = true;
 
             Vector3 NewPosition = Vehicle.CarScript.transform.position + MovementAmount;
 
@@ -722,11 +725,14 @@ public class GameManager : MonoBehaviour
             Vehicle.CarScript.SelfRigidbody.velocity = CarLinearVelocity;
             Vehicle.CarScript.SelfRigidbody.angularVelocity = CarAngularVelocity;
 
-            Vehicle.TrailerControl.SelfRigidbody.position += MovementAmount;
+            if (HasTrailer)
+            {
+                Vehicle.TrailerControl.SelfRigidbody.position += MovementAmount;
 
-            Vehicle.TrailerControl.SelfRigidbody.isKinematic = false;
-            Vehicle.TrailerControl.SelfRigidbody.velocity = TrailerLinearVelocity;
-            Vehicle.TrailerControl.SelfRigidbody.angularVelocity = TrailerAngularVelocity;
+                Vehicle.TrailerControl.SelfRigidbody.isKinematic = false;
+                Vehicle.TrailerControl.SelfRigidbody.velocity = TrailerLinearVelocity;
+                Vehicle.TrailerControl.SelfRigidbody.angularVelocity = TrailerAngularVelocity;
+            }
         }
 
         CameraManager.Instance.SeamlessTeleport(MovementAmount);

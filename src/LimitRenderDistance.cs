@@ -27,7 +27,10 @@ public class LimitRenderDistance : MonoBehaviour {
       for (int i = 0; i < RenderLimitData.Count; i++) {
         // Each entry sets the cull distance for one named layer; all other layers stay at 0, which
         // Unity treats as the camera's far clip plane.
-        distances[LayerMask.NameToLayer(RenderLimitData[i].LayerName)] = RenderLimitData[i].RenderDistance;
+        // A name that is not a project layer (-1) is skipped.
+        int Layer = LayerMask.NameToLayer(RenderLimitData[i].LayerName);
+        if (Layer >= 0)
+          distances[Layer] = RenderLimitData[i].RenderDistance;
       }
 
       // The whole array has to be assigned back, because writing into the returned array alone

@@ -61,7 +61,7 @@ public class Pedestrian : MonoBehaviour
 
     public void enableCollision()
     {
-        foreach (Collider c in this.GetComponentsInChildren<Collider>())
+        foreach (Collider c in this.GetComponentsInChildren<Collider>(true))
         {
             c.enabled = true;
         }

@@ -42,7 +42,7 @@ public class TextureAnimatorCascade : MonoBehaviour
 			}	
 		}
 			
-		curPos.y += Time.deltaTime * Speed.x;
+		curPos.y += Time.deltaTime * Speed.y;
 		
 		if ( curPos.y > 1)
 			curPos.y = 0;

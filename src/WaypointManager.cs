@@ -70,6 +70,9 @@ public class WaypointManager
 		
 		foreach (Waypoint item in _waypointList) 
         {
+			// Destroyed waypoints kept by clearWaypoints are skipped.
+			if (item == null)
+				continue;
         	if (inPreferedLocation == Waypoint.WaypointLocation.loc_either ||
 				item.m_Location == inPreferedLocation )
         	{
@@ -94,6 +97,7 @@ public class WaypointManager
 						{
 							bestDistance = yFlattenedSqrDist;
 							result = item;
+							firstLevel = false;
 						}
 						useError = false;
 					}

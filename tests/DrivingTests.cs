@@ -72,15 +72,21 @@ public class DrivingTests : GameTest
 		Assert.True(Game.Vehicles.GetSpeed() > 1f);
 	}
 
-	// Job 3 (map-0 wrap): crossing an edge moves the car by the map width, the trailer and camera with it.
+	// Job 3 (map-0 wrap): crossing an edge moves the car by the map width, the trailer and camera with it; a car with no trailer wraps alone.
 	[Theory]
-	[InlineData(2250f, 0f, -4496f, 0f)]
-	[InlineData(-2250f, 0f, 4496f, 0f)]
-	[InlineData(100f, 2250f, 0f, -4496f)]
-	[InlineData(2250f, -2250f, -4496f, 4496f)]
-	public void CrossingTheMapEdgeWrapsVehicleTrailerAndCamera(float X, float Z, float Dx, float Dz)
+	[InlineData(2250f, 0f, -4496f, 0f, true)]
+	[InlineData(-2250f, 0f, 4496f, 0f, true)]
+	[InlineData(100f, 2250f, 0f, -4496f, true)]
+	[InlineData(2250f, -2250f, -4496f, 4496f, true)]
+	[InlineData(2250f, 0f, -4496f, 0f, false)]
+	public void CrossingTheMapEdgeWrapsVehicleTrailerAndCamera(float X, float Z, float Dx, float Dz, bool Trailer)
 	{
 		EnterGame();
+		if (!Trailer)
+		{
+			Car.TrailerControl = null;
+			Car.TrailerContainer.SetActive(false);
+		}
 		Vector3 Offset = new Vector3(X, 0f, Z), Shift = new Vector3(Dx, 0f, Dz);
 		Car.Container.transform.position += Offset;
 		Car.TrailerContainer.transform.position += Offset;
@@ -88,7 +94,7 @@ public class DrivingTests : GameTest
 		Vector3 CarBefore = CarPos, TrailerBefore = Car.TrailerContainer.transform.position;
 		Frames(1);
 		Near(CarBefore + Shift, CarPos);
-		Near(TrailerBefore + Shift, Car.TrailerContainer.transform.position);
+		if (Trailer) Near(TrailerBefore + Shift, Car.TrailerContainer.transform.position);
 		Assert.True(Vector3.Distance(Cam.position, CarPos) < 50f, "camera left at " + Cam.position);
 	}
 

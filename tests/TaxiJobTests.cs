@@ -244,5 +244,14 @@ public class TaxiJobTests : GameTest
 			Pickup = M.LastPromptedMissionId;
 			Drop = M.LastPromptedDropId;
 		}
+
+		// Two places, after a job from 0 to 1 and a declined prompt from 1 to 0: the next prompt
+		// comes, from the place not last played, to the other one.
+		M.FireGroups.RemoveRange(2, M.FireGroups.Count - 2);
+		M.LastPlayedMissionId = M.LastPromptedDropId = 0;
+		M.LastPlayedDropId = M.LastPromptedMissionId = 1;
+		Assert.True(System.Threading.Tasks.Task.Run(M.PromptMission).Wait(2000), "the prompt never came");
+		Assert.Equal(1, M.LastPromptedMissionId);
+		Assert.Equal(0, M.LastPromptedDropId);
 	}
 }

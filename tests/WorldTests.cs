@@ -86,6 +86,10 @@ public class WorldTests : GameTest
 		Rigidbody Body = Fence.GetComponent<Rigidbody>();
 		Assert.False(Body.isKinematic);
 		Assert.True(Body.useGravity);
+		// The body that hit is found above a part that has none.
+		GameObject Car = Make("Car", Home, typeof(Rigidbody)), Bumper = Make("Bumper", Home);
+		Bumper.transform.parent = Car.transform;
+		Assert.Same(Car.GetComponent<Rigidbody>(), Fence.findRigidParent(Bumper.transform));
 
 		Look(new Vector3(1000, 10, 1000), 0f, 2.4f);
 		Assert.False(Fence.isFalling);
@@ -130,6 +134,14 @@ public class WorldTests : GameTest
 		int Traffic = LayerMask.NameToLayer("AIVehicles");
 		Assert.Equal(300f, Distances[Traffic]);
 		Assert.All(Distances.Where((D, i) => i != Traffic), D => Assert.Equal(0f, D));
+
+		// A name that is no layer is passed over; the others still apply.
+		GameObject Other = Make("OtherCamera", Vector3.zero, typeof(Camera), typeof(LimitRenderDistance));
+		LimitRenderDistance Limit = Other.GetComponent<LimitRenderDistance>();
+		Limit.RenderLimitData.Add(new LayerRenderLimitData { LayerName = "Trafic" });
+		Limit.RenderLimitData.Add(new LayerRenderLimitData { LayerName = "AIVehicles", RenderDistance = 50f });
+		Other.SetActive(true);
+		Assert.Equal(50f, Other.GetComponent<Camera>().layerCullDistances[Traffic]);
 	}
 
 	[Fact]
@@ -164,8 +176,10 @@ public class WorldTests : GameTest
 		P.unRagdoll();
 		Assert.True(P.myAnimator.enabled);
 		Assert.True(P.myRigidBody.isKinematic);
+		P.sit();
 		P.cleanup();
 		Assert.False(P.gameObject.activeSelf);
+		Assert.True(P.gameObject.GetComponentInChildren<Collider>(true).enabled);
 
 		// No skins: the model keeps its own material.
 		GameObject Plain = Make("Plain", Vector3.zero, typeof(SkinnedMeshRenderer), typeof(Animator), typeof(Pedestrian));
@@ -248,6 +262,10 @@ public class WorldTests : GameTest
 			WaypointManager.clearWaypoints();
 			Assert.Equal(-1, WaypointManager.highestWaypointIndex);
 			Assert.Same(A, WaypointManager.getClosestWaypoint(Vector3.zero));
+			// A kept point that was destroyed is no longer found.
+			UnityEngine.Object.Destroy(A.gameObject);
+			Frames(1);
+			Assert.Same(B, WaypointManager.getClosestWaypoint(Vector3.zero));
 			WaypointManager.forceTestLevels = true;
 			WaypointManager.clearWaypoints();
 			Assert.Null(WaypointManager.getClosestWaypoint(Vector3.zero));
@@ -275,7 +293,7 @@ public class WorldTests : GameTest
 		Transform Car = Game.Vehicles.GetActiveVehicle().Container.transform;
 		GameObject Window = GameObject.Find("ShopWindow"), Light = GameObject.Find("StreetLightGlow"), Boom = GameObject.Find("Explosion");
 		TextureAnimatorCascade Cascade = GameObject.Find("Fountain").GetComponent<TextureAnimatorCascade>();
-		Cascade.Speed = new Vector2(18f, 0);
+		Cascade.Speed = new Vector2(0, 18f);
 		Cascade.frameSkip = 3;
 		Window.transform.position = Car.position + new Vector3(30, 50, 0);
 		Light.transform.position = Car.position - new Vector3(10, 0, 0);
