@@ -250,7 +250,9 @@ public class TaxiJobTests : GameTest
 		M.FireGroups.RemoveRange(2, M.FireGroups.Count - 2);
 		M.LastPlayedMissionId = M.LastPromptedDropId = 0;
 		M.LastPlayedDropId = M.LastPromptedMissionId = 1;
-		Assert.True(System.Threading.Tasks.Task.Run(M.PromptMission).Wait(2000), "the prompt never came");
+		System.Threading.Thread Prompt = new System.Threading.Thread(M.PromptMission) { IsBackground = true };
+		Prompt.Start();
+		Assert.True(Prompt.Join(2000), "the prompt never came");
 		Assert.Equal(1, M.LastPromptedMissionId);
 		Assert.Equal(0, M.LastPromptedDropId);
 	}
