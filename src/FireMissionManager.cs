@@ -291,28 +291,28 @@ public class FireMissionManager : MonoBehaviour {
 
                 if (!CompleteThisFrame)
                 {
-                    if (JobState == 1)
+                    if (JobState == STATE_ACCEPTED_1)
                     {
                         MissionBriefLabel.text = "Follow the [FFFFFF]arrow[-] to [FFAA11]" + ActiveFireGroup.MissionPrompt + "[-]";
 
                         HideTutorials();
-						JobState = 3;
+						JobState = STATE_GOTOMARKER_3;
                     }
 
                     // Within 40 m the player is told to park; beyond 40 m they are sent back. The
                     // same limit is used for pickup and for drop-off.
                     int maxresetDistance = 40;
-                    if (JobState == 3 && TargetDistance < maxresetDistance)
+                    if (JobState == STATE_GOTOMARKER_3 && TargetDistance < maxresetDistance)
                     {
                         playRandomSound();
                         MissionBriefLabel.text = "Park on the pickup marker!";
 						HideTutorials();
-                        JobState = 4;
+                        JobState = STATE_PARK_ON_PICKUP;
                     }
 
                     int resetTimer = 8;
 
-                    if (JobState == 4) {
+                    if (JobState == STATE_PARK_ON_PICKUP) {
                         // The waiting passenger emotes once the vehicle is within 5 m, but only
                         // while still idle, so the clip does not repeat every frame.
                         if (TargetDistance < 5 && ActiveFireGroup.pedestrianTransporter.currentState == PEDSTATE.IDLE) {
@@ -323,14 +323,14 @@ public class FireMissionManager : MonoBehaviour {
                             MissionBriefLabel.text = "Go back to the parking zone!";
                             playRandomSound();
                             HideTutorials();
-                            JobState = 3;
+                            JobState = STATE_GOTOMARKER_3;
                             ActiveFireGroup.pedestrianTransporter.SetState(PEDSTATE.IDLE);
                         }
 
                         if (isClose && isStopped) {
                             MissionBriefLabel.text = "Hang on!";
                             HideTutorials();
-                            JobState = 5;
+                            JobState = STATE_WAIT_PED_ENTER_5;
                             pedStartTime = Time.time;
                             // Holds the vehicle for 8 seconds while the fade runs and the camera
                             // follows the passenger.
@@ -343,12 +343,12 @@ public class FireMissionManager : MonoBehaviour {
 
                     float fadeInSec = 2.8f;
                     // Ends 0.2 s before the 2.8 s fade, about 2.6 s after the pickup started.
-                    if (JobState == 5 && Time.time > (pedStartTime + fadeInSec - 0.2f)) {
+                    if (JobState == STATE_WAIT_PED_ENTER_5 && Time.time > (pedStartTime + fadeInSec - 0.2f)) {
                         pedStartTime = 0;
                         SuperFuntimeFadeScript.Instance.startFadeOut();
                         ControllerStopTimer.SetStopTime(0f);
                         CameraManager.overrideObject = null;
-                        JobState = 6;
+                        JobState = STATE_DELIVER_PED_6;
                         PedSounds.Instance.PlayClip(ActiveFireGroup.pedestrianTransporter.sharedPedestrian.transform,SOUNDTYPE.LETSGO,ActiveFireGroup.pedestrianTransporter.sharedPedestrian.isFemale);
                         // The arrow follows ActiveDropGroup only from state 6 on, so JobState must
                         // be 6 before TargetCalculations runs again here.
@@ -369,20 +369,20 @@ public class FireMissionManager : MonoBehaviour {
                         CameraManager.Instance.ResetManualCameraMovement(true);
                     }
 
-                    if (JobState == 6 && TargetDistance < maxresetDistance) {
+                    if (JobState == STATE_DELIVER_PED_6 && TargetDistance < maxresetDistance) {
                         MissionBriefLabel.text = "Park on the marker";
-                        JobState = 7;
+                        JobState = STATE_PARK_ON_DROPOFF_7;
                     }
 
-                    if (JobState == 7) {
+                    if (JobState == STATE_PARK_ON_DROPOFF_7) {
                         if (TargetDistance > maxresetDistance) {
                             MissionBriefLabel.text = "Go back to the marker!";
-                            JobState = 6;
+                            JobState = STATE_DELIVER_PED_6;
                         }
 
                         if (isClose && isStopped) {
                             MissionBriefLabel.text = "Hang on...";
-                            JobState = 8;
+                            JobState = STATE_FADE_BACK_IN_8;
                             pedStartTime = Time.time;
                             ControllerStopTimer.SetStopTime(resetTimer);
                             SuperFuntimeFadeScript.Instance.startFadeIn(true);
@@ -393,7 +393,7 @@ public class FireMissionManager : MonoBehaviour {
                     float fadeOutSec = 1.2f;
                     // After the 1.2 s fade the passenger is placed 2 m to the right of the vehicle
                     // and walks away. The vehicle stays held for 2.6 s.
-                    if (JobState == 8 && Time.time > (pedStartTime + fadeOutSec)) {
+                    if (JobState == STATE_FADE_BACK_IN_8 && Time.time > (pedStartTime + fadeOutSec)) {
                         pedStartTime = Time.time;
                         ControllerStopTimer.SetStopTime(2.6f);
                         SuperFuntimeFadeScript.Instance.startFadeOut();
@@ -403,13 +403,13 @@ public class FireMissionManager : MonoBehaviour {
                         ActiveFireGroup.pedestrianTransporter.SetState(PEDSTATE.WALKINGAWAY);
                         PedSounds.Instance.PlayClip(ActiveFireGroup.pedestrianTransporter.sharedPedestrian.transform,SOUNDTYPE.THANKS,ActiveFireGroup.pedestrianTransporter.sharedPedestrian.isFemale);
 
-                        JobState = 9;
+                        JobState = STATE_PED_EXITING_9;
                         MissionBriefLabel.text = "Great job!";
                     }
 
                     // Once the 2.6 s walk-away is over, control and the camera go back to the
                     // player and the job is paid out.
-                    if (JobState == 9 && Time.time > (pedStartTime + 2.6f)) {
+                    if (JobState == STATE_PED_EXITING_9 && Time.time > (pedStartTime + 2.6f)) {
                         pedStartTime = Time.time;
                         ControllerStopTimer.SetStopTime(0f);
                         CameraManager.overrideObject = null;
@@ -487,7 +487,7 @@ public class FireMissionManager : MonoBehaviour {
 		Vector3 TargetPosition = ActiveFireGroup.MedianPosition;
 		// Until state 6 the target is the pickup group's median position; from state 6 on it is
 		// the drop-off group's transform.
-		if (JobState >= 6) {
+		if (JobState >= STATE_DELIVER_PED_6) {
 			TargetPosition = ActiveDropGroup.transform.position;
 		}
 		// The bearing is measured on the ground plane and then offset by the camera's yaw, so the
@@ -502,7 +502,7 @@ public class FireMissionManager : MonoBehaviour {
     public void TempHidePrompt() {
     }
 
-    public string h(string inString) {
+    public string highlight(string inString) {
         return "[FFAA11]"+inString+"[-]";
     }
 
@@ -555,7 +555,7 @@ public class FireMissionManager : MonoBehaviour {
         FireGroups[LastPromptedMissionId].Prompt();
         UICameraBorder.gameObject.SetActive(true);
 
-        MissionPromptLabel.text = "Take " + h(pedName) + " from " + h(FireGroups[LastPromptedMissionId].MissionPrompt) + " to " + h(FireGroups[LastPromptedDropId].MissionPrompt) + "?";
+        MissionPromptLabel.text = "Take " + highlight(pedName) + " from " + highlight(FireGroups[LastPromptedMissionId].MissionPrompt) + " to " + highlight(FireGroups[LastPromptedDropId].MissionPrompt) + "?";
 
         GoogleAnalytics.Instance.LogEvent("Job Prompted", "Job ID: " + LastPromptedMissionId,string.Empty,0);
 
@@ -565,7 +565,7 @@ public class FireMissionManager : MonoBehaviour {
         int rand = UnityEngine.Random.Range(0,4);
         // State 0 has to be set before the UI is hidden, so Update does not treat the prompt as
         // idle.
-        JobState = 0;
+        JobState = STATE_PROMPT_0;
         switch (rand) {
         case 0:
             SoundManager.Instance.PlaySound(SoundManager.SoundList.Radio_PromptJob1,
@@ -687,7 +687,7 @@ public class FireMissionManager : MonoBehaviour {
         // Recording the played ids makes the next prompt avoid these locations.
         LastPlayedMissionId = LastPromptedMissionId;
         LastPlayedDropId = LastPromptedDropId;
-        JobState = 1;
+        JobState = STATE_ACCEPTED_1;
         switch (rand) {
         case 0:
             SoundManager.Instance.PlaySound(SoundManager.SoundList.Radio_AcceptJob1,
