@@ -15,7 +15,7 @@ public class BillboardToPlayer : MonoBehaviour {
 
       // The angle is converted from radians to degrees and turned into a Y rotation, which keeps
       // the object's X and Z tilt.
-      transform.eulerAngles = new Vector3(transform.eulerAngles.x, angle * 57.29578f * -1 + 270, transform.eulerAngles.z);
+      transform.eulerAngles = new Vector3(transform.eulerAngles.x, angle * Mathf.Rad2Deg * -1 + 270, transform.eulerAngles.z);
     }
   }
 }

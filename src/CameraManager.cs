@@ -461,7 +461,7 @@ public class CameraManager : MonoBehaviour {
 		//Pitch and yaw
 		wantedYaw = (Mathf.Atan2(offset.z, offset.x) * Mathf.Rad2Deg * -1) - 90;
 
-		wantedPitch = Mathf.Atan2(offset.y, offset.magnitude) * 180 / Mathf.PI;
+		wantedPitch = Mathf.Atan2(offset.y, offset.magnitude) * Mathf.Rad2Deg;
 
 		//Determine if we should look upside down??
 		if(other.transform.up.y < -0.1f) 

@@ -23,14 +23,14 @@ public class StuntManager : MonoBehaviour {
 	/// <summary>
 	/// Wraps text in NGUI red markup for tip losses.
 	/// </summary>
-	public string r(string inString)
+	public string red(string inString)
 	{
 		return "[FF4444]" + inString + "[-]";
 	}
 	/// <summary>
 	/// Wraps text in NGUI green markup for tip gains.
 	/// </summary>
-	public string g(string inString)
+	public string green(string inString)
 	{
 		return "[44FF44]" + inString + "[-]";
 	}
@@ -84,7 +84,7 @@ public class StuntManager : MonoBehaviour {
             }
             if (tipsEnabled)
             {
-                TipUpdate.setAdditionValue(r("-$4"));
+                TipUpdate.setAdditionValue(red("-$4"));
             }
         }
         else if (hitAnotherCarTime > 0.0f)
@@ -100,7 +100,7 @@ public class StuntManager : MonoBehaviour {
             }
             if (tipsEnabled)
             {
-                TipUpdate.setAdditionValue(r("-$2"));
+                TipUpdate.setAdditionValue(red("-$2"));
             }
         }
         else if (hitBuildingTime > 0.0f)
@@ -116,7 +116,7 @@ public class StuntManager : MonoBehaviour {
             }
             if (tipsEnabled)
             {
-                TipUpdate.setAdditionValue(r("-$2"));
+                TipUpdate.setAdditionValue(red("-$2"));
             }
         }
         else if (currSpeedTimer > 0.0f)
@@ -128,7 +128,7 @@ public class StuntManager : MonoBehaviour {
             }
             if (tipsEnabled)
             {
-                TipUpdate.setAdditionValue(g(currSpeedAccumulator.ToString("C2")));
+                TipUpdate.setAdditionValue(green(currSpeedAccumulator.ToString("C2")));
             }
             // The speed bonus is paid only after one second with no frame over 80.
             if (currSpeedTimer <= 0.0f)
