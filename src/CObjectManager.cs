@@ -166,7 +166,7 @@ public class CObjectManager : MonoBehaviour {
 					b.RemoveAt(i--);
 					continue;
 				}
-				bool state = b[i].CalculateStateChange(inState, true);            
+				b[i].CalculateStateChange(inState, true);            
 			}
 		}		
 		// Marks the cell as initialised; gridInitialised is only written here and never read.
@@ -206,12 +206,11 @@ public class CObjectManager : MonoBehaviour {
 			
 			Vector3 _orig = _mainCam.transform.position;
 			Vector3 _dir = _mainCam.transform.forward;
-			float _dist = camDistance;
 			carGrid = getGridForPosition(lastPlayerX, lastPlayerZ);
 			// Cells 40 and 80 units ahead along the camera direction (camDistance and twice it),
 			// so scenery the camera looks at appears before the car gets there.
-			int gridninety = getGridForPosition(_orig + (_dir * _dist));
-			int gridonethird = getGridForPosition(_orig + (_dir * _dist * 2));
+			int gridAhead = getGridForPosition(_orig + (_dir * camDistance));
+			int gridFarAhead = getGridForPosition(_orig + (_dir * camDistance * 2));
 
 			for (int i = 0; i < gridTimes.Count; ++i)
 			{
@@ -224,11 +223,11 @@ public class CObjectManager : MonoBehaviour {
 				{
 					enable = true;
 				}
-				if (!enable && i == gridonethird)
+				if (!enable && i == gridFarAhead)
 				{
 					enable = true;
 				}
-				if (!enable && i == gridninety)
+				if (!enable && i == gridAhead)
 				{
 					enable = true;
 				}
@@ -247,8 +246,7 @@ public class CObjectManager : MonoBehaviour {
 					enable = true;
 				}
 
-				float currTime = gridTimes[i];
-				bool wasActiveBefore = currTime > 0;
+				bool wasActiveBefore = gridTimes[i] > 0;
 				bool gridStateChanged = false;
 
 				if (!enable)
@@ -402,10 +400,8 @@ public class CObjectManager : MonoBehaviour {
 		// and a timer of -1.
 		for (int i = 0; i < size; ++i)
 		{
-			List<CObject> _newList = new List<CObject>();
-			List<CObject> _newList2 = new List<CObject>();
-			staticObjects.Add(_newList);
-			dynamicObjects.Add(_newList2);
+			staticObjects.Add(new List<CObject>());
+			dynamicObjects.Add(new List<CObject>());
 			gridTimes.Add(-1);
 			gridInitialised.Add(false);
 		}
@@ -532,7 +528,7 @@ public class CObjectManager : MonoBehaviour {
 				xAbsolute.Add(0);
 			} else
 			{
-				float _thisPerc = (float)i / (float)(numHorizontalGridSections);
+				float _thisPerc = (float)i / numHorizontalGridSections;
 				xFractions.Add(_thisPerc);
 				xAbsolute.Add(mapWidth * _thisPerc );
 			}
@@ -545,7 +541,7 @@ public class CObjectManager : MonoBehaviour {
 				yAbsolute.Add(0);
 			} else
 			{
-				float _thisPerc = (float)i / (float)(numVerticalGridSections);
+				float _thisPerc = (float)i / numVerticalGridSections;
 				yFractions.Add(_thisPerc);
 				yAbsolute.Add(mapHeight * _thisPerc );
 			}
@@ -557,15 +553,14 @@ public class CObjectManager : MonoBehaviour {
 		if (!Initialised)
 			InitialiseGrids();
 		// Row-major: with 24 columns, cell (3, 2) is 2 * 24 + 3 = 51.
-		int _result = inY * numHorizontalGridSections + inX;
-		return _result;
+		return inY * numHorizontalGridSections + inX;
 	}
 
-	public int getGridForPosition(Vector3 inThing)
+	public int getGridForPosition(Vector3 inPosition)
 	{
 		if (!Initialised)
 			InitialiseGrids();
-		return getGridForPosition(inThing.x, inThing.z);
+		return getGridForPosition(inPosition.x, inPosition.z);
 	}
 
 	public int getGridForPosition(float inX, float inY)

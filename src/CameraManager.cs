@@ -324,11 +324,11 @@ public class CameraManager : MonoBehaviour {
 		bool useLowFollow = false;
 		bool useMidFollow = false;
 		bool useHighFollow = false;
-		float forwardY = other.transform.forward.x;
-		float upY = other.transform.forward.y;
+		float forwardX = other.transform.forward.x;
+		float forwardY = other.transform.forward.y;
 		bool isInAir = false;
 		bool isFacingDown = false;
-		isInAir = Mathf.Abs(upY) > 0.5f && Mathf.Abs(upY + upY) > Mathf.Abs(forwardY) + Mathf.Abs(upY);
+		isInAir = Mathf.Abs(forwardY) > 0.5f && Mathf.Abs(forwardY + forwardY) > Mathf.Abs(forwardX) + Mathf.Abs(forwardY);
 		isFacingDown = other.transform.up.y < -0.1f;
 
 		// returnCameraAfterReversing latches true the first time the target faces down. It is only
@@ -342,7 +342,7 @@ public class CameraManager : MonoBehaviour {
 
 		} else if(isInAir && !returnCameraAfterReversing) {
 
-			if(Mathf.Abs(upY) > 0.94f) {
+			if(Mathf.Abs(forwardY) > 0.94f) {
 
 				useLowFollow = true;
 				trailingVector = (other.transform.up) + (other.transform.forward * -1f);
@@ -518,7 +518,7 @@ public class CameraManager : MonoBehaviour {
 		Vector3 targetPosition = rbTarget.position;
 		float currentDeltaTime = Time.deltaTime;
 
-		VehicleData ControlScript = VehicleManager.Instance.GetActiveVehicle();
+		VehicleData Vehicle = VehicleManager.Instance.GetActiveVehicle();
 
 		//CAMERA POSITION
 		//Calculate how fast the vehicle is moving for velocity and the likes
@@ -628,7 +628,7 @@ public class CameraManager : MonoBehaviour {
 
 			case 2: { //Third person camera
 
-					Transform cam2Point = ControlScript.Camera3rdPersonTransform.transform;
+					Transform cam2Point = Vehicle.Camera3rdPersonTransform.transform;
 
 					//Apply distance
 					wantedCameraPos += -cam2Point.right * 4.5f + -cam2Point.forward * 6.5f;
@@ -677,7 +677,7 @@ public class CameraManager : MonoBehaviour {
 
 		Vector3 velocity = Vector3.zero;
 
-		VehicleData ControlScript = VehicleManager.Instance.GetActiveVehicle();
+		VehicleData Vehicle = VehicleManager.Instance.GetActiveVehicle();
 
 		//CAMERA POSITION
 		//Calculate what velocity would be without a custom velocity
@@ -817,7 +817,7 @@ public class CameraManager : MonoBehaviour {
 
 			case 2: { //Third person camera
 
-					Transform cam2Point = ControlScript.Camera3rdPersonTransform.transform;
+					Transform cam2Point = Vehicle.Camera3rdPersonTransform.transform;
 
 					//Apply distance
 					wantedCameraPos += -cam2Point.right * 4.5f + -cam2Point.forward * 6.5f;
@@ -882,7 +882,7 @@ public class CameraManager : MonoBehaviour {
 		// current rigidbody position.
 		cameraPosition = averagePosition;
 
-		VehicleData ControlScript = VehicleManager.Instance.GetActiveVehicle();
+		VehicleData Vehicle = VehicleManager.Instance.GetActiveVehicle();
 
 		//Calculate what velocity would be without a custom velocity
 		if(!UseVelocityOverride)
@@ -982,7 +982,7 @@ public class CameraManager : MonoBehaviour {
 
 			case 2: { //Third person camera
 
-					Transform cam2Point = ControlScript.Camera3rdPersonTransform.transform;
+					Transform cam2Point = Vehicle.Camera3rdPersonTransform.transform;
 
 					//Apply distance
 					wantedCameraPos += -cam2Point.right * 4.5f + -cam2Point.forward * 6.5f;
@@ -1270,19 +1270,18 @@ public class CameraManager : MonoBehaviour {
 
 			float weight = rotations.Count; 
 
-			float weightSum2 = 0;
+			float weightSum = 0;
 			Quaternion smoothSlerpFinal = Quaternion.identity;
 			for (int i = rotations.Count - 1; i >= 0; i--) {
-				weightSum2 += weight;
+				weightSum += weight;
 				weight--;
 			}
 			// The first loop only sums the weights (n + ... + 1 = n(n+1)/2); the second loop needs
 			// that total before it starts blending.
-			float finalWeight2 = weightSum2;
 			weight = rotations.Count;
 
 			for (int i = rotations.Count - 1; i >= 0; i--) {
-				float derived = weight / finalWeight2;
+				float derived = weight / weightSum;
 				smoothSlerpFinal = Quaternion.Slerp(smoothSlerpFinal, rotations[i], derived);
 
 				weight--;

@@ -131,7 +131,6 @@ public class FenceCollider : CObject
 
 	public override void stateChanged(bool currVal)
 	{
-		bool _storedCurrVal = currVal;
 		if (debugStateChanges)
 			Debug.Log("CObject " + gameObject + " : State changed to " + currVal) ;
 		// A falling fence keeps full physics while visible and is put back at its start when its
@@ -154,7 +153,7 @@ public class FenceCollider : CObject
 			}
 		} else
 		{
-			if (_storedCurrVal)
+			if (currVal)
 			{
 				// Light fences get a Rigidbody when first shown; trees and heavy fences keep
 				// whatever body they already have.
@@ -184,7 +183,7 @@ public class FenceCollider : CObject
 			}
 		}
 		if (_myBody != null)
-			_myBody.interpolation = _storedCurrVal ? RigidbodyInterpolation.Interpolate : RigidbodyInterpolation.None;
+			_myBody.interpolation = currVal ? RigidbodyInterpolation.Interpolate : RigidbodyInterpolation.None;
 	}
 
 	public void OnCollisionEnter(Collision c)
@@ -195,8 +194,8 @@ public class FenceCollider : CObject
 		if (isFalling)
 			return;
 
-		Rigidbody _thing = c.gameObject.GetComponent<Rigidbody>();
-		if (!isFalling && _thing != null)
+		Rigidbody _otherBody = c.gameObject.GetComponent<Rigidbody>();
+		if (!isFalling && _otherBody != null)
 		{
 			bool proceed = false;
 			// c cannot be null after GetComponent has been called on it above, so only the speed
@@ -226,11 +225,11 @@ public class FenceCollider : CObject
 				// No null check is needed, since a body was added above if there was none.
 				_myBody.interpolation = RigidbodyInterpolation.Interpolate;
 				if (isHeavy || isTree) {
-					if (_thing != null && !_thing.isKinematic)
+					if (_otherBody != null && !_otherBody.isKinematic)
 					{
 						// Trees and heavy fences halve the speed of the body that hit them,
 						// whether a car or another fence.
-						_thing.velocity = _thing.velocity * 0.5f;
+						_otherBody.velocity = _otherBody.velocity * 0.5f;
 					}
 				}
 

@@ -535,9 +535,9 @@ public class GameManager : MonoBehaviour
 
         yield return null;
 
-        foreach (GameObject gameobject in menuModels)
+        foreach (GameObject MenuModel in menuModels)
         {
-            gameobject.SetActive(false);
+            MenuModel.SetActive(false);
         }
     }
 

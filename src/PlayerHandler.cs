@@ -155,28 +155,28 @@ public class PlayerHandler : MonoBehaviour {
 		WantedPosition += transform.forward * Delta.y;
 		WantedPosition += transform.right * Delta.x;
 
-		RaycastHit HInfo = new RaycastHit();
+		RaycastHit GroundHit = new RaycastHit();
 		// Cast from 20 units above the player downward; stand 1.5 units above ground, or keep the
 		// last height if none is found.
-		if (Physics.Raycast(transform.position + Vector3.up * 20, Vector3.down, out HInfo, 100, GroundLayers))
+		if (Physics.Raycast(transform.position + Vector3.up * 20, Vector3.down, out GroundHit, 100, GroundLayers))
 		{
-			WantedPosition.y = HInfo.point.y + 1.5f;
+			WantedPosition.y = GroundHit.point.y + 1.5f;
 		} else
 		{
 			WantedPosition.y = LastYPos;
 		}
 
-		RaycastHit OHInfo = new RaycastHit();
-		Vector3 OCheckN = (WantedPosition - transform.position).normalized;
+		RaycastHit ObstacleHit = new RaycastHit();
+		Vector3 MoveDirection = (WantedPosition - transform.position).normalized;
 		// The obstacle line is extended one unit on each side, and a hit puts the target one unit
 		// out along the surface normal.
-		Vector3 OOrigin = transform.position - OCheckN * 1f;
-		Vector3 OTarget = WantedPosition + (OCheckN * 1f);
-		if (Physics.Linecast(OOrigin, OTarget, out OHInfo, ObstacleLayers))
+		Vector3 ObstacleCheckStart = transform.position - MoveDirection * 1f;
+		Vector3 ObstacleCheckEnd = WantedPosition + (MoveDirection * 1f);
+		if (Physics.Linecast(ObstacleCheckStart, ObstacleCheckEnd, out ObstacleHit, ObstacleLayers))
 		{
-			Vector3 WHitPosition = OHInfo.point + OHInfo.normal * 1f;
-			WantedPosition.x = WHitPosition.x;
-			WantedPosition.z = WHitPosition.z;
+			Vector3 WallHitPosition = ObstacleHit.point + ObstacleHit.normal * 1f;
+			WantedPosition.x = WallHitPosition.x;
+			WantedPosition.z = WallHitPosition.z;
 		}
 
 		LastYPos = WantedPosition.y;
@@ -207,11 +207,11 @@ public class PlayerHandler : MonoBehaviour {
 
 
 
-		Vector3 VPos = VehicleManager.Instance.GetActiveVehicle().Container.transform.position;
-		float Old2VDistance = Vector3.Distance(transform.position, VPos);
-		float New2VDistance = Vector3.Distance(WantedPosition, VPos);
+		Vector3 VehiclePosition = VehicleManager.Instance.GetActiveVehicle().Container.transform.position;
+		float OldVehicleDistance = Vector3.Distance(transform.position, VehiclePosition);
+		float NewVehicleDistance = Vector3.Distance(WantedPosition, VehiclePosition);
 		// Beyond the hose limit only moves that do not increase distance to the truck are allowed.
-		if (Old2VDistance <= RopeHandler.Instance.MaxRopeDistance || New2VDistance <= Old2VDistance) {
+		if (OldVehicleDistance <= RopeHandler.Instance.MaxRopeDistance || NewVehicleDistance <= OldVehicleDistance) {
 			// Position is smoothed toward the target; the headbob adds at most 0.01 units.
 			transform.position = Vector3.Lerp(transform.position, WantedPosition, 7 *Time.deltaTime) + Vector3.up * HeadbobVal * 0.01f;
 		} else {

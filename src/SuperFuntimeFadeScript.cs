@@ -15,7 +15,7 @@ public class SuperFuntimeFadeScript : MonoBehaviour {
     public UISprite targetSprite;
     public int state = STATE_NOTHING;
     public float fadeInSpeed = 1.0f;
-    float countyBit = 0.0f;
+    float fadeCounter = 0.0f;
     bool flippedMode = false;
 	// Update is called once per frame
 	void Update () {
@@ -23,41 +23,41 @@ public class SuperFuntimeFadeScript : MonoBehaviour {
         Instance = this;
         if (state == STATE_FADEIN) {
             if (flippedMode) {
-                countyBit -= Time.deltaTime * fadeInSpeed;
+                fadeCounter -= Time.deltaTime * fadeInSpeed;
             } else {
                 // Normal mode is 2.6 times slower. With fadeInSpeed 1, a full fade takes 2.6 s,
                 // against 1 s in flipped mode.
-                countyBit -= Time.deltaTime * (fadeInSpeed / 2.6f);
+                fadeCounter -= Time.deltaTime * (fadeInSpeed / 2.6f);
             }
-            if (countyBit <= 0.0f) {
-                countyBit = 0.0f;
+            if (fadeCounter <= 0.0f) {
+                fadeCounter = 0.0f;
                 state = STATE_FADED;
             }
             // The counter counts down, so alpha = 1 - counter rises toward 1.
-            targetSprite.alpha = 1.0f - countyBit;
+            targetSprite.alpha = 1.0f - fadeCounter;
         }
         if (state == STATE_FADEOUT) {
             if (flippedMode) {
-                countyBit -= Time.deltaTime * fadeInSpeed;
+                fadeCounter -= Time.deltaTime * fadeInSpeed;
             } else {
-                countyBit -= Time.deltaTime * (fadeInSpeed / 2.6f);
+                fadeCounter -= Time.deltaTime * (fadeInSpeed / 2.6f);
             }
-            if (countyBit <= 0.0f) {
-                countyBit = 0.0f;
+            if (fadeCounter <= 0.0f) {
+                fadeCounter = 0.0f;
                 state = STATE_NOTHING;
                 targetSprite.gameObject.SetActive(false);
             }
-            targetSprite.alpha = countyBit;
+            targetSprite.alpha = fadeCounter;
         }
 	}
     public void startFadeIn(bool inFlippedMode = false) {
         flippedMode = inFlippedMode;
-        countyBit = 1.0f;
+        fadeCounter = 1.0f;
         state = STATE_FADEIN;
         targetSprite.gameObject.SetActive(true);
     }
     public void startFadeOut() {
-        countyBit = targetSprite.alpha;
+        fadeCounter = targetSprite.alpha;
         state = STATE_FADEOUT;
     }
 }

@@ -22,10 +22,9 @@ public class TextureFader : MonoBehaviour
 		Vector3 diffVec = VehicleManager.Instance.GetActiveVehicle().Container.transform.position - transform.position;
 		diffVec = Vector3.Scale(diffVec,new Vector3(1,0,1));
 		float VecMag = diffVec.magnitude;
-		float targetFade = fadeRange;
 		// Opacity is 0 on top of the vehicle and reaches 1 at fadeRange, measured on the XZ plane
 		// only. Example: 30 units away with range 60 gives 0.5.
-		opacity = Mathf.Clamp01(VecMag/targetFade);
+		opacity = Mathf.Clamp01(VecMag/fadeRange);
 		
 		SetAlpha(opacity);
 	}

@@ -56,16 +56,16 @@ public class VehicleHandler : MonoBehaviour
 			// MapSize of zero or less turns wrapping off.
 			if (MapSize > 0f && (pos.x >= MapSize / 2f || pos.x <= -MapSize / 2f || pos.z >= MapSize / 2f || pos.z <= -MapSize / 2f))
 			{
-				Vector3 FormatedPosition = Vector3.zero;
+				Vector3 WrapOffset = Vector3.zero;
 				// The offset is the whole map width against the crossed side, so x = 2250 gives an
 				// offset of -4496 and the car reappears near -2246.
-				if (pos.x > MapSize / 2f) FormatedPosition.x -= MapSize;
-				else if (pos.x < -MapSize / 2f) FormatedPosition.x += MapSize;
+				if (pos.x > MapSize / 2f) WrapOffset.x -= MapSize;
+				else if (pos.x < -MapSize / 2f) WrapOffset.x += MapSize;
 
-				if (pos.z > MapSize / 2f) FormatedPosition.z -= MapSize;
-				else if (pos.z < -MapSize / 2f) FormatedPosition.z += MapSize;
+				if (pos.z > MapSize / 2f) WrapOffset.z -= MapSize;
+				else if (pos.z < -MapSize / 2f) WrapOffset.z += MapSize;
 
-				GameManager.Instance.SeamlessTeleport(FormatedPosition);
+				GameManager.Instance.SeamlessTeleport(WrapOffset);
 			}
 		}
 	}
