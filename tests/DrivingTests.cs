@@ -1,7 +1,7 @@
 using UnityEngine;
 using Xunit;
 
-// Jobs 3 (drive), 7 (walk with the hose) and 8 (camera), and the rules they rest on.
+// Driving, walking with the hose and the camera, and the rules they rest on.
 public class DrivingTests : GameTest
 {
 	VehicleData Car { get { return Game.Vehicles.GetActiveVehicle(); } }
@@ -14,7 +14,7 @@ public class DrivingTests : GameTest
 		Assert.True(Vector3.Distance(Expected, Actual) < Tolerance, "expected " + Expected + ", got " + Actual);
 	}
 
-	// Job 3 and mend (a): W drives; speed and miles (total, session, vehicle) grow and are saved; the camera follows.
+	// W drives; speed and miles (total, session, vehicle) grow and are saved; the camera follows.
 	[Fact]
 	public void KeysDriveMilesAreSavedAndTheCameraFollows()
 	{
@@ -36,7 +36,7 @@ public class DrivingTests : GameTest
 		Assert.Equal(0f, Game.Vehicles.TotalDriveDistanceSession);
 	}
 
-	// Job 3: the on-screen gas pedal drives; in tilt mode tilting the device steers.
+	// The on-screen gas pedal drives; in tilt mode tilting the device steers.
 	[Fact]
 	public void OnScreenPedalDrivesAndTiltSteers()
 	{
@@ -58,7 +58,7 @@ public class DrivingTests : GameTest
 		Assert.InRange(Mathf.DeltaAngle(0f, Car.Container.transform.eulerAngles.y), 5f, 90f);
 	}
 
-	// Mend (b): no driving input while ControllerStopTimer holds the controller.
+	// No driving input while ControllerStopTimer holds the controller.
 	[Fact]
 	public void StopTimerHoldsTheDrivingInput()
 	{
@@ -72,7 +72,7 @@ public class DrivingTests : GameTest
 		Assert.True(Game.Vehicles.GetSpeed() > 1f);
 	}
 
-	// Job 3 (map-0 wrap): crossing an edge moves the car by the map width, the trailer and camera with it; a car with no trailer wraps alone.
+	// Crossing an edge moves the car by the map width, the trailer and camera with it; a car with no trailer wraps alone.
 	[Theory]
 	[InlineData(2250f, 0f, -4496f, 0f, true)]
 	[InlineData(-2250f, 0f, 4496f, 0f, true)]
@@ -98,7 +98,7 @@ public class DrivingTests : GameTest
 		Assert.True(Vector3.Distance(Cam.position, CarPos) < 50f, "camera left at " + Cam.position);
 	}
 
-	// Rule: no wrap on another map or with MapSize 0.
+	// No wrap on another map or with MapSize 0.
 	[Theory]
 	[InlineData(1, 4496f)]
 	[InlineData(0, 0f)]
@@ -111,7 +111,7 @@ public class DrivingTests : GameTest
 		Near(new Vector3(2250f, 0f, 0f), CarPos);
 	}
 
-	// Job 7: out at the driver door, walk on the ground, look, hose on and off, back in.
+	// Out at the driver door, walk on the ground, look, hose on and off, back in.
 	[Fact]
 	public void GetOutWalkLookSprayAndGetBackIn()
 	{
@@ -152,7 +152,7 @@ public class DrivingTests : GameTest
 		Assert.Equal(CameraManager.CameraMode.IngameDriving, Game.Cameras.CurrentCameraMode);
 	}
 
-	// Rule: an obstacle within 1 m of the driver door keeps the player in ("door blocked").
+	// An obstacle within 1 m of the driver door keeps the player in ("door blocked").
 	[Fact]
 	public void BlockedDriverDoorKeepsThePlayerIn()
 	{
@@ -166,7 +166,7 @@ public class DrivingTests : GameTest
 		Assert.StartsWith("Driver door blocked!", Message);
 	}
 
-	// Rule: a step that takes the player beyond the hose length is refused; a step back is allowed.
+	// A step that takes the player beyond the hose length is refused; a step back is allowed.
 	[Fact]
 	public void HoseLengthStopsWalkingAway()
 	{
@@ -184,7 +184,7 @@ public class DrivingTests : GameTest
 		Assert.True(P.position.z < Z - 1f);
 	}
 
-	// Rule: looking turns toward a pitch clamped at straight down (90) or up (270).
+	// Looking turns toward a pitch clamped at straight down (90) or up (270).
 	[Theory]
 	[InlineData(10f, 90f, 90f)]
 	[InlineData(300f, -90f, 270f)]
@@ -196,7 +196,7 @@ public class DrivingTests : GameTest
 		Assert.Equal(Mathf.Lerp(Pitch, Clamped, 13f * Time.deltaTime), P.eulerAngles.x, 1);
 	}
 
-	// Job 8: the camera button walks through five named angles and wraps; C does the same once per press; saved.
+	// The camera button walks through five named angles and wraps; C does the same once per press; saved.
 	[Fact]
 	public void NextCameraCyclesFiveNamedAnglesAndIsSaved()
 	{
@@ -217,7 +217,7 @@ public class DrivingTests : GameTest
 		Assert.Equal(1, Game.Cameras.CameraAngle);
 	}
 
-	// Rule: only the part of the field of view above 60 is halved in half mode.
+	// Only the part of the field of view above 60 is halved in half mode.
 	[Theory]
 	[InlineData(80f, 70f)]
 	[InlineData(40f, 50f)]
@@ -228,7 +228,7 @@ public class DrivingTests : GameTest
 		Assert.Equal(Half, Game.Cameras.MainCamera.fieldOfView);
 	}
 
-	// Rule: the camera's smoothing weighs the newest positions most, over the last 40.
+	// The camera's smoothing weighs the newest positions most, over the last 40.
 	[Fact]
 	public void AveragePositionWeighsNewestMostOverTheLastForty()
 	{
@@ -255,7 +255,7 @@ public class DrivingTests : GameTest
 		Assert.True(Vector3.Dot(Heading.normalized, Look.normalized) > 0.97f, "car heads " + Heading + ", camera looks " + Look);
 	}
 
-	// Mend (d): a sideways drag orbits the driving camera around the car.
+	// A sideways drag orbits the driving camera around the car.
 	[Fact]
 	public void SidewaysDragOrbitsTheDrivingCamera()
 	{
@@ -273,7 +273,7 @@ public class DrivingTests : GameTest
 		return Mathf.Atan2(D.x, D.z) * Mathf.Rad2Deg;
 	}
 
-	// Job 8: drag up/down sets the height, scroll and pinch zoom (clamped), double-click resets; the timer keeps them.
+	// Drag up/down sets the height, scroll and pinch zoom (clamped), double-click resets; the timer keeps them.
 	[Fact]
 	public void DragPinchAndScrollMoveTheCameraAndDoubleClickResets()
 	{
@@ -303,7 +303,7 @@ public class DrivingTests : GameTest
 		Assert.Equal(0f, Game.Cameras.ManualHeightChange);
 	}
 
-	// Job 8: the underwater overlay shows while the camera is below the water surface.
+	// The underwater overlay shows while the camera is below the water surface.
 	[Fact]
 	public void UnderwaterOverlayFollowsTheCamera()
 	{

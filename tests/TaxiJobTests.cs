@@ -2,7 +2,7 @@ using System;
 using UnityEngine;
 using Xunit;
 
-/// <summary>Jobs 4, 5 and 20: the taxi job, tips on the way, cash and tip display.</summary>
+/// <summary>The taxi job, tips on the way, cash and tip display.</summary>
 public class TaxiJobTests : GameTest
 {
 	FireMissionManager M { get { return Game.Missions; } }

@@ -1,7 +1,7 @@
 using UnityEngine;
 using Xunit;
 
-// Jobs 9 (vehicle select), 13 (trailer), 14 (vehicle) and 18 (suspension), and the rules they rest on.
+// Vehicle select, the trailer, the vehicle and its suspension, and the rules they rest on.
 public class VehicleTests : GameTest
 {
 	VehicleData Car { get { return Game.Vehicles.GetActiveVehicle(); } }
@@ -19,7 +19,7 @@ public class VehicleTests : GameTest
 		Start();
 	}
 
-	// Job 9: speed, capacity, mileage, unlock rule, locked overlay, total miles and jobs.
+	// Speed, capacity, mileage, unlock rule, locked overlay, total miles and jobs.
 	[Fact]
 	public void VehicleSelectShowsEachVehicleAndLocksTheLimo()
 	{
@@ -41,7 +41,7 @@ public class VehicleTests : GameTest
 		Assert.Equal(0, Game.Vehicles.ActiveVehicleId);
 	}
 
-	// Job 9 and 12: only a usable card says it can be driven; a tap on a locked card starts the Pro purchase, which the billing stand-in fails unpaid.
+	// Only a usable card says it can be driven; a tap on a locked card starts the Pro purchase, which the billing stand-in fails unpaid.
 	[Fact]
 	public void TapOnALockedCardGivesPurchaseFailed()
 	{
@@ -56,7 +56,7 @@ public class VehicleTests : GameTest
 		Assert.False(Game.Vehicles.CanUseVehicle(1));
 	}
 
-	// Job 9: Pro unlocks every vehicle; a tap on its card chooses it, and it is the one driven.
+	// Pro unlocks every vehicle; a tap on its card chooses it, and it is the one driven.
 	[Fact]
 	public void ProMakesTheLimoUsable()
 	{
@@ -71,7 +71,7 @@ public class VehicleTests : GameTest
 		Assert.False(Game.Vehicles.Vehicles[0].Container.activeSelf);
 	}
 
-	// Rule: the unlock label names the first unmet rule: cash, miles, jobs, pro; the overlay goes when all are met.
+	// The unlock label names the first unmet rule: cash, miles, jobs, pro; the overlay goes when all are met.
 	[Theory]
 	[InlineData(0, "EARN[33FF33] $300")]
 	[InlineData(1, "DRIVE 2.00MILES")]
@@ -92,7 +92,7 @@ public class VehicleTests : GameTest
 		Assert.Equal(Met >= 4, Game.Vehicles.CanUseVehicle(1));
 	}
 
-	// Job 13: the loader goes up and down with its sound and the button's sprite.
+	// The loader goes up and down with its sound and the button's sprite.
 	[Fact]
 	public void LoaderRaisesAndLowersWithSoundAndButtonSprite()
 	{
@@ -124,7 +124,7 @@ public class VehicleTests : GameTest
 		Frames(3);
 	}
 
-	// Job 13: a broken hitch makes the trailer heavy and the vehicle slow, shows repair and a first-time hint; repair undoes it.
+	// A broken hitch makes the trailer heavy and the vehicle slow, shows repair and a first-time hint; repair undoes it.
 	[Fact]
 	public void BrokenHitchSlowsTheVehicleUntilRepaired()
 	{
@@ -157,7 +157,7 @@ public class VehicleTests : GameTest
 		Assert.False(Game.Label("MessageText").gameObject.activeInHierarchy);
 	}
 
-	// Job 13: cargo is loaded on spawn and cleaned up when the trailer goes.
+	// Cargo is loaded on spawn and cleaned up when the trailer goes.
 	[Fact]
 	public void CargoIsLoadedOnSpawnAndClearedOnQuit()
 	{
@@ -168,7 +168,7 @@ public class VehicleTests : GameTest
 		Assert.Null(GameObject.Find("CargoBox(Clone)"));
 	}
 
-	// Mend (e): touching an "AI" car holds the hitch unbreakable for 5 physics steps.
+	// Touching an "AI" car holds the hitch unbreakable for 5 physics steps.
 	[Fact]
 	public void HitOnAnAICarKeepsTheHitchUnbreakable()
 	{
@@ -190,7 +190,7 @@ public class VehicleTests : GameTest
 		Assert.Equal(500000f, Joint.breakForce);
 	}
 
-	// Job 14: speed, respawn (pose at load, repaired), roll and pitch, flip back on the wheels keeping the heading.
+	// Speed, respawn (pose at load, repaired), roll and pitch, flip back on the wheels keeping the heading.
 	[Fact]
 	public void RespawnRepairsAndFlipSetsTheCarUpright()
 	{
@@ -215,7 +215,7 @@ public class VehicleTests : GameTest
 		Assert.Equal(0f, Car.CarScript.GetPitchDegrees(), 1);
 	}
 
-	// Rule: GetFixedDegrees maps any angle into (-180, 180].
+	// GetFixedDegrees maps any angle into (-180, 180].
 	[Theory]
 	[InlineData(350f, -10f)]
 	[InlineData(-30f, -30f)]
@@ -227,7 +227,7 @@ public class VehicleTests : GameTest
 		Assert.Equal(Fixed, Game.Vehicles.Vehicles[0].CarScript.GetFixedDegrees(Angle));
 	}
 
-	// Rule: without a hitch, marking it unbreakable does nothing.
+	// Without a hitch, marking it unbreakable does nothing.
 	[Fact]
 	public void MarkUnbreakableNeedsAJoint()
 	{
@@ -237,7 +237,7 @@ public class VehicleTests : GameTest
 		Assert.False(Handler.IsTrailerUnbreakable);
 	}
 
-	// Job 18 and mend (c): each physics step the springs and dampers follow the curves.
+	// Each physics step the springs and dampers follow the curves.
 	[Fact]
 	public void SuspensionSetsSpringsAndDampersFromTheCurvesEachStep()
 	{

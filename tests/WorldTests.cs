@@ -4,7 +4,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-/// <summary>Jobs 15, 16, 17, 19 and 21: world grid, fences and props, pedestrians, waypoints, effects, map select.</summary>
+/// <summary>World grid, fences and props, pedestrians, waypoints, effects, map select.</summary>
 public class WorldTests : GameTest
 {
 	Transform Cam { get { return Game.Cameras.MainCamera.transform; } }
@@ -286,7 +286,7 @@ public class WorldTests : GameTest
 		return W;
 	}
 
-	// Job 19: the scene's effects: road and fountain scroll, the window fades and the light faces the car, rain and glow follow, the showroom turns, fireworks every 2 s, the message tweens in.
+	// The scene's effects: road and fountain scroll, the window fades and the light faces the car, rain and glow follow, the showroom turns, fireworks every 2 s, the message tweens in.
 	[Fact]
 	public void EffectsFollowTimeAndTheVehicle()
 	{
@@ -364,7 +364,7 @@ public class WorldTests : GameTest
 		Assert.False(Sprite.gameObject.activeSelf);
 	}
 
-	// Job 21: choosing map 1 moves the vehicle's spawn and the traffic to it; the city button brings them back.
+	// Choosing map 1 moves the vehicle's spawn and the traffic to it; the city button brings them back.
 	[Fact]
 	public void MapSelectMovesMapAndTrafficAndLinksAreLogged()
 	{
