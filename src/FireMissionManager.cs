@@ -492,7 +492,7 @@ public class FireMissionManager : MonoBehaviour {
 		}
 		// The bearing is measured on the ground plane and then offset by the camera's yaw, so the
 		// arrow points relative to the screen view. The distance still includes height.
-		Vector3 DeltaTarget = new Vector2(TargetPosition.x, TargetPosition.z) - new Vector2(VehiclePosition.x, VehiclePosition.z);
+		Vector2 DeltaTarget = new Vector2(TargetPosition.x, TargetPosition.z) - new Vector2(VehiclePosition.x, VehiclePosition.z);
 		TargetDirection = Mathf.Atan2(DeltaTarget.y, DeltaTarget.x) * Mathf.Rad2Deg + (CameraManager.Instance.MainCamera.transform.localEulerAngles.y - 90.0f);
 		TargetDistance = Vector3.Distance(VehiclePosition, TargetPosition);
 
