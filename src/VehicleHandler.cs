@@ -93,16 +93,24 @@ public class VehicleHandler : MonoBehaviour
 			{
 				// A vehicle id outside 0 to 3 keeps an infinite break force while the flag still
 				// clears.
-				switch (VehicleManager.Instance.ActiveVehicleId)
-				{
-					case 0: SelfJoint.breakForce = 500000; break;
-					case 1: SelfJoint.breakForce = 500000; break;
-					case 2: SelfJoint.breakForce = 500000; break;
-					case 3: SelfJoint.breakForce = 750000; break;
-				}
+				SetTrailerBreakForce(SelfJoint, VehicleManager.Instance.ActiveVehicleId);
 				FixedUpdatesUntilBreakable = 0;
 				IsTrailerUnbreakable = false;
 			}
+		}
+	}
+
+	/// <summary>
+	/// The hitch's break force for a vehicle id; other ids leave the joint's force as it is.
+	/// </summary>
+	public static void SetTrailerBreakForce(ConfigurableJoint Joint, int VehicleId)
+	{
+		switch (VehicleId)
+		{
+			case 0: Joint.breakForce = 500000; break;
+			case 1: Joint.breakForce = 500000; break;
+			case 2: Joint.breakForce = 500000; break;
+			case 3: Joint.breakForce = 750000; break;
 		}
 	}
 

@@ -173,7 +173,8 @@ public class VehicleManager : MonoBehaviour
 		Joint.xMotion = ConfigurableJointMotion.Locked;
 		Joint.yMotion = ConfigurableJointMotion.Locked;
 		Joint.zMotion = ConfigurableJointMotion.Locked;
-		Joint.breakForce = Id == 3 ? 750000 : (Id >= 0 && Id < 3 ? 500000 : float.PositiveInfinity);
+		// A new joint never breaks; ids 0 to 3 get their own force.
+		VehicleHandler.SetTrailerBreakForce(Joint, Id);
 
 		Vehicle.CarScript.SelfJoint = Joint;
 		Vehicle.CarScript.LinkedTrailer = Trailer.gameObject;
