@@ -86,7 +86,7 @@ namespace EVP
 			// Turn rate of a car with this wheelbase and front wheel angle, held by the tyres' grip to g / speed (about 1 g sideways).
 			float SteerAngle = Mathf.Clamp(steerInput, -1f, 1f) * maxSteerAngle;
 			float MaxYawRate = -Physics.gravity.y / Mathf.Max(Mathf.Abs(Speed), 0.01f);
-			float YawDegrees = Mathf.Clamp(Speed * (float)System.Math.Tan(SteerAngle / Mathf.Rad2Deg) / wheelBase, -MaxYawRate, MaxYawRate) * Mathf.Rad2Deg * Dt;
+			float YawDegrees = Mathf.Clamp(Speed * Mathf.Tan(SteerAngle * Mathf.Deg2Rad) / wheelBase, -MaxYawRate, MaxYawRate) * Mathf.Rad2Deg * Dt;
 			transform.rotation = Quaternion.Euler(0, YawDegrees, 0) * transform.rotation;
 
 			int Mask = ~(1 << gameObject.layer);
